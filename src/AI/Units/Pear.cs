@@ -31,10 +31,10 @@ public class Pear : Unit, ILevelLayerOptions {
 		SearchChannelComponent attackChannel = new SearchChannelComponent(this, new ObjectPool<Splat>("RectangularAttackSplatDark", 5), new RectangularSearchArea(attackWidth, attackLength), false, 0.2f, true, 0f);
 		SearchHoldComponent attackHold = new SearchHoldComponent(attackChannel);
 		TargetTracker tracker = new TargetTracker();
-		SearchExecuteComponent attackExecute = new SearchExecuteComponent(attackHold, new DamageEffect(0, 1, DamageEffect.DamageVisualType.Squish), tracker);
+		SearchExecuteComponent attackExecute = new SearchExecuteComponent(attackHold, new ActionEffect[] { new DamageEffect(0, 1, DamageEffect.DamageVisualType.Squish) }, tracker);
 		SearchChannelComponent attackChannel2 = new SearchChannelComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(attackWidth, attackLength), true, 1f, true, 0f);
 		SearchHoldComponent attackHold2 = new SearchHoldComponent(attackChannel2);
-		ActionComponent attackExecute2 = new SearchExecuteComponent(attackHold2, new DamageEffect(0, 2, DamageEffect.DamageVisualType.Squish), tracker);
+		ActionComponent attackExecute2 = new SearchExecuteComponent(attackHold2, new ActionEffect[] { new DamageEffect(0, 2, DamageEffect.DamageVisualType.Squish) }, tracker);
 		ActionComponent pearScreenShake = new ScreenShakeComponent(new Vector3(0f, -3.5f, 0f), 0.05f);
 		AnimationTriggerComponent channelAnim = new AnimationTriggerComponent(this, "Channel", true);
 		AnimationTriggerComponent walkAnim = new AnimationTriggerComponent(this, "Walk", false);
@@ -60,7 +60,7 @@ public class Pear : Unit, ILevelLayerOptions {
 			new ActionStage(ActionStage.Type.Cooldown, 3f) });
 
 		// eat missile to heal
-		EatMissileComponent missileEat = new EatMissileComponent(this, missileLaunch, 40f, new HealEffect(1));
+		EatMissileComponent missileEat = new EatMissileComponent(this, missileLaunch, 40f, new ActionEffect[] { new HealEffect(1) });
 		PrimaryCombo = new Action(this, new ActionStage[] {
 			new ActionStage(ActionStage.Type.Execute, 1000, missileEat, new DisableFallingComponent(this)) });
 
@@ -68,7 +68,7 @@ public class Pear : Unit, ILevelLayerOptions {
 		AnimationTriggerComponent frontSweepChanelAnim = new AnimationTriggerComponent(this, "Sweep", true);
 		AnimationTriggerComponent backSweepChanelAnim = new AnimationTriggerComponent(this, "ReverseSweep", true);
 		SearchExecuteComponent searchSweep = new SearchExecuteComponent(this, new ObjectPool<Splat>("PearSweepSplat", 5), new SectorSearchArea(sweepRadius, Mathf.PI), null, null, 1f, 0f, true, 0, false, SearchExecuteComponent.Type.Fixed);
-		SearchExecuteComponent searchSweepAttack = new SearchExecuteComponent(searchSweep, new DamageEffect(20f, 1, DamageEffect.DamageVisualType.None), null, 1, true);
+		SearchExecuteComponent searchSweepAttack = new SearchExecuteComponent(searchSweep, new ActionEffect[] { new DamageEffect(20f, 1, DamageEffect.DamageVisualType.None) }, null, 1, true);
 		PrimaryChargedAction = new Action(this, new ActionStage[] {
 			new ActionStage(ActionStage.Type.Execute, sweepReadyTime, searchSweep, frontSweepChanelAnim),
 			new ActionStage(ActionStage.Type.Execute, sweepAttackTime, searchSweepAttack) });
@@ -82,8 +82,8 @@ public class Pear : Unit, ILevelLayerOptions {
 		SearchChannelComponent comboChannel = new SearchChannelComponent(this, new ObjectPool<Splat>("PearLeapAttackSplat", 5), new CircularSearchArea(secondaryComboRadius / 2f), false, 1f, false, 0f);
 		SearchChannelComponent comboChannel2 = new SearchChannelComponent(this, new ObjectPool<Splat>("PearLeapAttackSplatDark", 5), new CircularSearchArea(secondaryComboRadius), false, 1f, false, 0f);
 		TargetTracker comboTracker = new TargetTracker();
-		ActionComponent comboExecute = new SearchExecuteComponent(comboChannel, new DamageEffect(0, 2, DamageEffect.DamageVisualType.Squish), comboTracker, 1, true, SearchExecuteComponent.Type.Fixed);
-		ActionComponent comboExecute2 = new SearchExecuteComponent(comboChannel2, new DamageEffect(17, 1, DamageEffect.DamageVisualType.Knockup), comboTracker, 1, true, SearchExecuteComponent.Type.Regular);
+		ActionComponent comboExecute = new SearchExecuteComponent(comboChannel, new ActionEffect[] { new DamageEffect(0, 2, DamageEffect.DamageVisualType.Squish) }, comboTracker, 1, true, SearchExecuteComponent.Type.Fixed);
+		ActionComponent comboExecute2 = new SearchExecuteComponent(comboChannel2, new ActionEffect[] { new DamageEffect(17, 1, DamageEffect.DamageVisualType.Knockup) }, comboTracker, 1, true, SearchExecuteComponent.Type.Regular);
 		ActionComponent comboMove = new MoveComponent(this, secondaryComboJumpDistance / secondaryComboJumpTime, secondaryComboJumpTime, 0f, true, true, false);
 		ActionComponent comboJump = new JumpComponent(this, 3f);
 		ActionComponent comboScreenShake = new ScreenShakeComponent(new Vector3(0f, -8f, 0f), 0f);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Pathing;
 using UnityEngine;
 
 public class WallObject : LevelLayerObject

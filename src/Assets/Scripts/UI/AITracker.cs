@@ -29,7 +29,7 @@ public class AITracker : MonoBehaviour
             bars[i].UpdateValue(lastScores[i]);
         }
     }
-    public void SetTarget(Unit unit) {
+    public void SetTarget(IGiveAIInfo unit) {
         if (unit.GetAI() is EasedInputSource d && d.GetBaseInput() is Behavior behavior) {
             if (behavior != null) {
                 currentBehavior = behavior;

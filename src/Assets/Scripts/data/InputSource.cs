@@ -20,7 +20,7 @@ public class EasedInputSource : InputSource {
     private DateTime lastTime;
     private Vector3 lastAxes;
 
-    public EasedInputSource(InputSource baseInput, float acceleration) {
+    public EasedInputSource(InputSource baseInput, float acceleration = 10) {
         this.baseInput = baseInput;
         this.acceleration = acceleration;
         lastTime = DateTime.UtcNow;

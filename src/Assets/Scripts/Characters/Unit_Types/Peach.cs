@@ -74,7 +74,7 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
         SearchExecuteComponent primaryReady = new SearchExecuteComponent(primaryHolding, null, null, 1, false,
             SearchExecuteComponent.Type.Fixed);
         SearchExecuteComponent primaryExecuting = new SearchExecuteComponent(primaryReady,
-            new DamageEffect(new DamageEffect.Push(10, DamageEffect.PushType.ActionFacing)));
+            new ActionEffect[] { new DamageEffect(new DamageEffect.Push(10, DamageEffect.PushType.ActionFacing)) });
         AnimationTriggerComponent walkAnimation = new AnimationTriggerComponent(this,
             "Walk", false, parryDuration);
         AnimationTriggerComponent idleAnimation = new AnimationTriggerComponent(this,
@@ -102,7 +102,7 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
         ActionEffect multiHit = new LerpToTransformEffect(asparagusTipTransform, 0.05f);
         ActionEffect slamHit = new DamageEffect(default(DamageEffect.Push), 2, DamageEffect.DamageVisualType.Squish, true);
 
-        ExecuteOnTargetsComponent primaryComboExecute = new ExecuteOnTargetsComponent(this, multiHit, slamHit);
+        ExecuteOnTargetsComponent primaryComboExecute = new ExecuteOnTargetsComponent(this, new ActionEffect[] { multiHit, slamHit });
         AdvanceStageTrigger primaryComboSkipStageOnResponse = new AdvanceStageTrigger(this, true, 1);
         TargetTracker slamTargetTracker = new TargetTracker();
 
@@ -174,8 +174,8 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
         MissileComponent missile = new EffectBasedMissileComponent(
             new DamageEffect(new DamageEffect.Push(10, DamageEffect.PushType.ActionFacing)));
         LaunchMissileComponent secondaryCombo = new LaunchMissileComponent(this,
-            new ObjectPool<Missile>("AsparagusMissile", 5), missile, speed : 25,
-            maxDist : secondaryComboLength, source : asparagusMissileTransform);
+            new ObjectPool<Missile>("AsparagusMissile", 5), new MissileComponent[] { missile }, speed : 25,
+            distance : secondaryComboLength, launchTransform : asparagusMissileTransform);
 
         SecondaryCombo = new Action(this, new ActionStage[] {
             new ActionStage(ActionStage.Type.Execute, secondaryComboChannelTime, 
@@ -208,7 +208,7 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
                 new ObjectPool<Splat>("PearSweepSplat", 5),
                 new SectorSearchArea(primaryLength + 0.5f, Mathf.PI));
         ActionEffect sweepPush = new DamageEffect(new DamageEffect.Push(13f, DamageEffect.PushType.Radial));
-        SearchExecuteComponent sweepAttack = new SearchExecuteComponent(sweepChanneling, sweepPush);
+        SearchExecuteComponent sweepAttack = new SearchExecuteComponent(sweepChanneling, new ActionEffect[] { sweepPush });
         AnimationTriggerComponent sweepAnimation = new AnimationTriggerComponent(this, "Sweep");
 
         SecondaryChargedCombo = new Action(this, new ActionStage[] {

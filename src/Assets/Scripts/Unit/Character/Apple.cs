@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Animations;
 
 public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
 {
@@ -86,7 +85,7 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
             new ActionStage(ActionStage.Type.Execute, primaryComboAttackTime, comboSearch, slamAnimationComponent),
             new ActionStage(ActionStage.Type.Execute, primaryComboFinishTime, finishAnimationComponent, screenShakeComponent));
 
-        primaryChargedMoveComponent = new MoveComponent(this, primaryChargedTravelSpeed, primaryChargedTravelTime, hideCooldown: true, hideFaceChange: true);
+        primaryChargedMoveComponent = new MoveComponent(this, primaryChargedTravelSpeed, primaryChargedTravelTime);
         ActionComponent chargedReadyAnimationComponent = new AnimationTriggerComponent(this, "ChargedReady", true);
         AttackComponent attackComponent = new SearchChannelComponent(this, new ObjectPool<Splat>("AppleKnockupSplat", 5),
             new SectorSearchArea(chargedAttackRadius, chargedDegs * Mathf.Deg2Rad), false, 1f, true, 10.75f);
@@ -99,7 +98,7 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
             new ActionStage(ActionStage.Type.Execute, primaryChargedAttackTime, chargedAttackComponent, primaryChargedMoveComponent, walkAnimationComponent, idleAnimationComponent));
 
         // Secondary Combos
-        secondaryMoveComponent = new MoveComponent(this, secondaryTravelDistance / secondaryMoveTime, secondaryMoveTime, hideCooldown: true, hideFaceChange: true);
+        secondaryMoveComponent = new MoveComponent(this, secondaryTravelDistance / secondaryMoveTime, secondaryMoveTime);
         ActionComponent hitboxRemover = new AddInvulnerabilityComponent(this, secondaryMoveTime);
         DisablePivotsComponent disablePivotsComponent = new DisablePivotsComponent(this);
         AnimationTriggerComponent rollAnimationComponent = new AnimationTriggerComponent(this, "Roll", true);
@@ -127,7 +126,7 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
             null, 0, true, SearchExecuteComponent.Type.Reverse
             );
         AnimationTriggerComponent exitAnimationComponent = new AnimationTriggerComponent(this, "Stab", true);
-        secondaryComboMoveComponent = new MoveComponent(this, secondaryComboTravelSpeed, secondaryComboTravelTime, hideCooldown: true, hideFaceChange: true);
+        secondaryComboMoveComponent = new MoveComponent(this, secondaryComboTravelSpeed, secondaryComboTravelTime);
         SecondaryCombo = new Action(this,
             new ActionStage(ActionStage.Type.Execute, secondaryComboWaitTime, attackComponent1, exitAnimationComponent),
             new ActionStage(ActionStage.Type.Execute, secondaryComboExecuteSubTime, attackComponent2, secondaryComboMoveComponent, walkAnimationComponent, idleAnimationComponent),

@@ -1,0 +1,6 @@
+public interface ILevelLayerOptions
+{
+    string[] GetOptions();
+    int GetCurrentOption();
+    void ApplyOption(int option);
+}

@@ -1,0 +1,5 @@
+//what a unit shows the AI tracker
+public interface IGiveAIInfo
+{
+    InputSource GetAI();
+}

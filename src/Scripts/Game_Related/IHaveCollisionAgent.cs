@@ -1,0 +1,4 @@
+public interface IHaveCollisionAgent
+{
+    CollisionAgent GetCollisionAgent();
+}
