@@ -54,7 +54,7 @@ namespace UnityEngine
         public Material sharedMaterial = new Material();
         internal Dictionary<string, object> block = new Dictionary<string, object>();
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
-        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = new Dictionary<string, object>(properties.values);
+        public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties == null ? new Dictionary<string, object>() : new Dictionary<string, object>(properties.values);
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.values.Clear(); foreach (var kv in block) dest.values[kv.Key] = kv.Value; }
     }
 
