@@ -82,6 +82,7 @@ namespace UnityEngine
             GameObject g = new GameObject(name);
             if (parent != null) { g.transform._parent = parent; parent.children.Add(g.transform); }
             if (e.TryGetProperty("layer", out JsonElement layer)) g.layer = layer.GetInt32();
+            if (e.TryGetProperty("active", out JsonElement active) && !active.GetBoolean()) g.SetActive(false);
             if (e.TryGetProperty("components", out JsonElement comps))
                 foreach (JsonProperty p in comps.EnumerateObject())
                     todo.Add((Scene.AddSilently(g, Serializer.FindType(p.Name) ?? throw new InvalidDataException("no component type " + p.Name)), p.Value));
