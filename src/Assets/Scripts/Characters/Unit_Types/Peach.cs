@@ -64,7 +64,7 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
                 primaryMoveTime, parryDuration);
         primaryConditionalMoveComp = new ConditionalComponent(this, primaryMoveComponent,
                 new ActionComponent(), (Unit caster) => {
-                        Vector2 targetPosition = this.Get2DPosition() + actionFacing * primaryMoveDistance;
+                        Vector3 targetPosition = this.Get2DPosition() + actionFacing * primaryMoveDistance;
                         return Pathing.DirectPathHasNoHoles(this.Get2DPosition(), targetPosition, GetCollisionAgent().GetColliderRadius());
                     });
         SearchChannelComponent primaryChanneling = new SearchChannelComponent(this,
