@@ -150,6 +150,24 @@ public class ActionTests
         Assert.Equal("Secondary/Execute", Now());
     }
 
+    //a stun in mid-leap cancels the leap: the unit lands and can fall and collide again
+    [Fact]
+    public void Interrupt_InMidLeap_LandsTheUnit()
+    {
+        Start("Strawberry", 2.5f);
+        Unit player = Main.player;
+        Scene.Play("0.05 Mouse1");
+        Scene.Play("0.4 Mouse0");
+        Scene.Play("0.13");
+        Assert.Equal("PrimaryCombo/Execute", Now());
+        Assert.True(player.transform.position.y > 0.5f);
+        player.AddStun();
+        Scene.Play("0.05");
+        Assert.Equal(0, player.transform.position.y);
+        Assert.True(player.canFall);
+        Assert.False(player.GetCollisionAgent().disabled);
+    }
+
     [Fact]
     public void Hold_HeldToItsEnd_ChargesWhileStillHeld()
     {

@@ -121,6 +121,13 @@ public class JumpComponent : ActionComponent {
         caster.canFall = true;
         caster.transform.position = new Vector3(caster.transform.position.x, 0, caster.transform.position.z);
     }
+
+    public override void OnCancel() {
+        base.OnCancel();
+        caster.GetCollisionAgent().disabled = false;
+        caster.canFall = true;
+        caster.transform.position = new Vector3(caster.transform.position.x, 0, caster.transform.position.z);
+    }
 }
 
 public class LaunchMissileComponent : ActionComponent {
