@@ -121,6 +121,13 @@ public class JumpComponent : ActionComponent {
         caster.canFall = true;
         caster.transform.position = new Vector3(caster.transform.position.x, 0, caster.transform.position.z);
     }
+
+    public override void OnCancel() {
+        base.OnCancel();
+        caster.GetCollisionAgent().disabled = false;
+        caster.canFall = true;
+        caster.transform.position = new Vector3(caster.transform.position.x, 0, caster.transform.position.z);
+    }
 }
 
 public class LaunchMissileComponent : ActionComponent {
@@ -516,7 +523,6 @@ public class SearchExecuteComponent : AttackComponent {
         }
     }
     public override void OnFinish() {
-        base.OnFinish();
         //Special Case reverse for anyone still in the splat
         if (type == Type.Reverse) {
             foreach (var target in targets.GetCurrentTargets()) {
@@ -527,6 +533,7 @@ public class SearchExecuteComponent : AttackComponent {
                 }
             }
         }
+        base.OnFinish();
         if (recycleOnFinish) {
             splat.StartFade();
             splat = null;
