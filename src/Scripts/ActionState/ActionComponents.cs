@@ -516,7 +516,6 @@ public class SearchExecuteComponent : AttackComponent {
         }
     }
     public override void OnFinish() {
-        base.OnFinish();
         //Special Case reverse for anyone still in the splat
         if (type == Type.Reverse) {
             foreach (var target in targets.GetCurrentTargets()) {
@@ -527,6 +526,7 @@ public class SearchExecuteComponent : AttackComponent {
                 }
             }
         }
+        base.OnFinish();
         if (recycleOnFinish) {
             splat.StartFade();
             splat = null;
