@@ -7,20 +7,20 @@ using Xunit;
 public class AITests
 {
     //plays the level in steps with the player standing still; returns the best strategies seen and the closest approach of the AI
-    static HashSet<string> Fight(Unit ai, int steps, out float closest)
+    internal static HashSet<string> Fight(Unit ai, int steps, out float closest, float span = 0.4f)
     {
         HashSet<string> seen = new HashSet<string>();
         closest = float.MaxValue;
         for (int i = 0; i < steps; i++)
         {
-            Scene.Play("0.4");
+            Scene.Play(span.ToString(System.Globalization.CultureInfo.InvariantCulture));
             seen.Add(Scene.BestStrategy(ai).Split(' ')[0]);
             closest = Mathf.Min(closest, Vector3.Distance(ai.Get2DPosition(), Main.player.Get2DPosition()));
         }
         return seen;
     }
 
-    static StringWriter CatchErrors()
+    internal static StringWriter CatchErrors()
     {
         StringWriter errors = new StringWriter();
         System.Console.SetError(errors);

@@ -10,22 +10,8 @@ public class AITests2
     //plays spans of nothing held, collecting the unit's best strategy after each; fails on an exception printed by the frame loop
     private static HashSet<string> Watch(Unit ai, int spans, float span = 0.25f)
     {
-        HashSet<string> best = new HashSet<string>();
-        StringWriter errors = new StringWriter();
-        TextWriter stderr = Console.Error;
-        Console.SetError(errors);
-        try
-        {
-            for (int i = 0; i < spans; i++)
-            {
-                Scene.Play(span.ToString(System.Globalization.CultureInfo.InvariantCulture));
-                best.Add(Scene.BestStrategy(ai).Split(' ')[0]);
-            }
-        }
-        finally
-        {
-            Console.SetError(stderr);
-        }
+        StringWriter errors = AITests.CatchErrors();
+        HashSet<string> best = AITests.Fight(ai, spans, out _, span);
         Assert.Equal("", errors.ToString());
         return best;
     }
