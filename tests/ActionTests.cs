@@ -65,15 +65,19 @@ public class ActionTests
     }
 
     [Fact]
-    public void Secondary_PeachShovesTheEnemyAndGoesOnCooldown()
+    public void Secondary_PeachShovesTheEnemiesOnceAndGoesOnCooldown()
     {
-        Unit enemy = Start("Peach", 2.5f);
+        Game.Start("ground -8 -8 8 8", "Peach 0 0 Player", "Apple -0.5 2.5 Dead", "Apple 0.5 2.5 Dead");
+        Scene.Play("0.02 mouse 0 9");
         Scene.Play("0.017 Mouse1");
         Assert.Equal("Secondary/Execute", Now());
         Scene.Play("0.3");
         Assert.Equal("-", Now());
-        Assert.True(enemy.transform.position.z > 4);
-        Assert.True(enemy.Stunned());
+        foreach (Unit enemy in Main.allEnemies)
+        {
+            Assert.True(enemy.transform.position.z > 4);
+            Assert.True(enemy.Stunned());
+        }
         Assert.True(Main.player.SecondaryAction.CheckStageType(ActionStage.Type.Cooldown));
         Assert.True(Icon(Main.instance.rightAbilityIcon) > 0.9f);
     }

@@ -75,13 +75,19 @@ public class TriggerEffect : ActionEffect {
     public enum Type { Impact, Finish };
     private Type type;
     private ITrigger trigger;
+    private bool triggered; //an Impact trigger fires once per start, however many units are hit
     public TriggerEffect(Type type, ITrigger trigger) {
         this.type = type;
         this.trigger = trigger;
     }
+    public override void OnStart() {
+        base.OnStart();
+        triggered = false;
+    }
     public override void OnImpact(IActionEffectSource source, Unit target, Vector3 abilityLocation, Vector3 targetLocation) {
         base.OnImpact(source, target, abilityLocation, targetLocation);
-        if (type == Type.Impact) {
+        if (type == Type.Impact && !triggered) {
+            triggered = true;
             trigger.Trigger();
         }
     }
