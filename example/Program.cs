@@ -13,11 +13,12 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#"))
+            line = line.Split('#')[0].Trim(); //a '#' starts a comment, as in level files
+            if (line.Length == 0)
             {
                 continue;
             }
-            Console.WriteLine("> " + line.Trim());
+            Console.WriteLine("> " + line);
             Scene.Play(line);
             Console.WriteLine(Scene.Snapshot());
         }
