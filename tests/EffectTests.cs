@@ -51,6 +51,7 @@ public class EffectTests
         HPBar bar = Field<HPBar>(target, typeof(Unit), "hpBar");
         Assert.Equal(2 / 3f, Field<Image>(bar, typeof(HPBar), "fill").fillAmount, 3);
         Assert.Equal(target.transform.position.z, bar.transform.position.z, 3);
+        Assert.False(Field<Image>(bar, typeof(HPBar), "stun").gameObject.activeSelf); //no stun recovery here
     }
 
     [Fact]

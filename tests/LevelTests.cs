@@ -79,7 +79,7 @@ public class LevelTests
     [Fact]
     public void OverlappingUnitsArePushedApartAndOutOfWalls_PushesSlowAndStop()
     {
-        Game.Start("ground -4 -4 16 4", "Wall 0 0", "Apple 1.2 0 Dead", "Apple 4 0 Dead", "Apple 4.3 0 Dead", "Apple 16 0 Player");
+        Game.Start("ground -4 -4 16 4", "Wall 0 0", "Apple 1.2 0 Dead", "Apple 4 0 Dead", "Apple 4.9 0 Dead", "Apple 16 0 Player");
         Apple inWall = Game.Unit<Apple>(0), a = Game.Unit<Apple>(1), b = Game.Unit<Apple>(2);
         Engine.Frame();
         Assert.Equal(1.5f, inWall.transform.position.x, 3);

@@ -95,8 +95,8 @@ public class MissileTests
     [Fact]
     public void StrawberryPrimary_CarrotHitsTheFirstEnemyOnly()
     {
-        Game.Start(Ground, "Strawberry 0 0 Player", "Apple 0 3 Dead", "Apple 0 5 Dead");
-        Apple first = AppleAt(0, 3), second = AppleAt(0, 5);
+        Game.Start(Ground, "Strawberry 0 0 Player", "Apple 0.65 3 Dead", "Apple 0 5 Dead");
+        Apple first = AppleAt(0.65f, 3), second = AppleAt(0, 5);
         Scene.Play("0.1 mouse 0 6");
         Scene.Play("0.7 Mouse0");
         Scene.Play("0.5");
