@@ -4,8 +4,10 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class AITests
+public class AITests : System.IDisposable
 {
+    private static TextWriter consoleError; //the writer CatchErrors replaced
+
     //plays the level in steps with the player standing still; returns the best strategies seen and the closest approach of the AI
     internal static HashSet<string> Fight(Unit ai, int steps, out float closest, float span = 0.4f)
     {
@@ -22,9 +24,24 @@ public class AITests
 
     internal static StringWriter CatchErrors()
     {
+        consoleError = consoleError ?? System.Console.Error;
         StringWriter errors = new StringWriter();
         System.Console.SetError(errors);
         return errors;
+    }
+
+    //xunit disposes the test class when each test ends: the writer goes back
+    public void Dispose()
+    {
+        PutErrorsBack();
+    }
+
+    internal static void PutErrorsBack()
+    {
+        if (consoleError != null)
+        {
+            System.Console.SetError(consoleError);
+        }
     }
 
     [Fact]
@@ -36,7 +53,7 @@ public class AITests
         HashSet<string> seen = Fight(ai, 6, out float closest);
         Assert.True(closest < 3, "closest " + closest);
         Assert.True(seen.Count >= 2, string.Join(",", seen));
-        Assert.True(Game.Health(Main.player) < 3);
+        Assert.True(Scene.Health(Main.player) < 3);
         Assert.Equal(new Vector3(-6, 0, -4), dead.transform.position);
         Assert.Equal("-", Scene.BestStrategy(dead));
         Assert.Equal("", errors.ToString());
@@ -51,7 +68,7 @@ public class AITests
         HashSet<string> seen = Fight(ai, 6, out float closest);
         Assert.True(closest < 5, "closest " + closest);
         Assert.True(seen.Count >= 2, string.Join(",", seen));
-        Assert.True(Game.Health(Main.player) < 3);
+        Assert.True(Scene.Health(Main.player) < 3);
         Assert.StartsWith("TestingMissile", Scene.BestStrategy(testing));
         Assert.False(testing.SecondaryAction.Ready());
         Assert.Equal("", errors.ToString());
@@ -99,6 +116,8 @@ public class AITests
         {
             Assert.Equal(d, AppleAI.GetDifficulty(AppleAI.GetAIByDifficulty(d)));
             Assert.Equal(d == 0 ? 1 : d, PearAI.GetDifficulty(PearAI.GetAIByDifficulty(d)));
+            Assert.Equal(d == 0 ? 1 : d, PeachAI.GetDifficulty(PeachAI.GetAIByDifficulty(d)));
+            Assert.Equal(d == 0 ? 1 : d, StrawberryAI.GetDifficulty(StrawberryAI.GetAIByDifficulty(d)));
         }
         Game.Start("ground -6 -6 6 6", "Apple 0 0 Player", "Pear 0 4 Basic");
         Apple apple = Game.Unit<Apple>();

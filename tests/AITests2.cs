@@ -5,8 +5,13 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class AITests2
+public class AITests2 : IDisposable
 {
+    public void Dispose()
+    {
+        AITests.PutErrorsBack();
+    }
+
     //plays spans of nothing held, collecting the unit's best strategy after each; fails on an exception printed by the frame loop
     private static HashSet<string> Watch(Unit ai, int spans, float span = 0.25f)
     {
@@ -22,7 +27,7 @@ public class AITests2
         Game.Start("ground -10 -10 10 10", "Apple 0 0 Player", "Peach 0 6 Knight");
         Peach peach = Game.Unit<Peach>();
         HashSet<string> best = Watch(peach, 12);
-        Assert.True(Game.Health(Main.player) < 3);
+        Assert.True(Scene.Health(Main.player) < 3);
         Assert.True(best.Count >= 3, string.Join(",", best));
         Assert.True(peach.transform.position.z < 5);
     }
@@ -33,7 +38,7 @@ public class AITests2
         Game.Start("ground -10 -10 10 10", "Apple 0 0 Player", "Strawberry 0 9 Artillery");
         Strawberry strawberry = Game.Unit<Strawberry>();
         HashSet<string> best = Watch(strawberry, 10);
-        Assert.True(Game.Health(Main.player) < 3);
+        Assert.True(Scene.Health(Main.player) < 3);
         Assert.True(best.Count >= 3, string.Join(",", best));
         Assert.Equal(9, strawberry.transform.position.z, 1);
     }
@@ -62,19 +67,5 @@ public class AITests2
         Assert.StartsWith("Secondary/", Scene.ActionName(strawberry));
         Scene.Play("0.5");
         Assert.True(strawberry.transform.position.x > 6 && strawberry.transform.position.z > 5);
-    }
-
-    [Fact]
-    public void SetAI_PicksATypeOfThatDifficulty_ForPeachAndStrawberry()
-    {
-        Game.Start("ground -6 -6 6 6", "Apple 0 0 Player", "Peach 4 4 Basic", "Strawberry -4 4 Basic");
-        foreach (Unit u in new Unit[] { Game.Unit<Peach>(), Game.Unit<Strawberry>() })
-        {
-            for (int d = 1; d <= 4; d++)
-            {
-                u.SetAI(d);
-                Assert.Equal(d, u.GetAIDifficulty());
-            }
-        }
     }
 }

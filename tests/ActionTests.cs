@@ -32,13 +32,14 @@ public class ActionTests
         Unit enemy = Start("Apple", 2.5f);
         Scene.Play("0.2 Mouse0");
         Assert.Equal("Primary/Channel", Now());
+        Assert.Equal(0, Icon(Main.instance.leftAbilityIcon));
         Scene.Play("0.5 Mouse0");
         Assert.Equal("Primary/Hold", Now());
         Scene.Play("0.3");
         Assert.Equal("Primary/Execute", Now());
         Scene.Play("0.3");
         Assert.Equal("-", Now());
-        Assert.Equal(2, Game.Health(enemy));
+        Assert.Equal(2, Scene.Health(enemy));
         Assert.True(Icon(Main.instance.leftAbilityIcon) > 0.5f);
         Scene.Play("0.2 Mouse0");
         Assert.Equal("-", Now());
@@ -60,7 +61,7 @@ public class ActionTests
         Assert.True(Main.player.PrimaryAction.Ready());
         Scene.Play("0.5");
         Assert.Equal("-", Now());
-        Assert.Equal(2, Game.Health(enemy));
+        Assert.Equal(2, Scene.Health(enemy));
         Assert.True(enemy.Interrupted());
     }
 
@@ -93,7 +94,7 @@ public class ActionTests
         Assert.Equal("PrimaryCombo/Execute", Now());
         Scene.Play("0.3");
         Assert.Equal("-", Now());
-        Assert.Equal(2, Game.Health(enemy));
+        Assert.Equal(2, Scene.Health(enemy));
         Assert.True(Main.player.PrimaryAction.CheckStageType(ActionStage.Type.Cooldown));
     }
 
@@ -106,10 +107,10 @@ public class ActionTests
         Scene.Play("0.1 Mouse1");
         Scene.Play("0.7");
         Assert.Equal("SecondaryCombo/Execute", Now());
-        Assert.Equal(3, Game.Health(enemy));
+        Assert.Equal(3, Scene.Health(enemy));
         Scene.Play("1.2");
         Assert.Equal("-", Now());
-        Assert.Equal(1, Game.Health(enemy));
+        Assert.Equal(1, Scene.Health(enemy));
         Assert.True(enemy.Stunned());
         Assert.True(Main.player.SecondaryAction.CheckStageType(ActionStage.Type.Cooldown));
     }
@@ -236,7 +237,7 @@ public class ActionTests
             Unit enemy = Start(unit, z, "Dead", x);
             Scene.Play("0.6 Mouse0");
             Scene.Play("0.6");
-            Assert.Equal(health, Game.Health(enemy));
+            Assert.Equal(health, Scene.Health(enemy));
         }
     }
 }

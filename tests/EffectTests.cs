@@ -32,9 +32,9 @@ public class EffectTests
         return attacker;
     }
 
-    private static string DeathText(string name)
+    private static Text DeathText(string name)
     {
-        return UnityEngine.Object.FindObjectsOfType<Text>().First(t => t.gameObject.name == name).text;
+        return UnityEngine.Object.FindObjectsOfType<Text>().First(t => t.gameObject.name == name);
     }
 
     [Fact]
@@ -45,13 +45,16 @@ public class EffectTests
         Scene.Play("0.02 mouse 0 2");
         Scene.Play("0.35 Mouse0");
         Scene.Play("0.6");
-        Assert.Equal(2, Game.Health(target));
+        Assert.Equal(2, Scene.Health(target));
         Assert.True(target.transform.position.z > 3.5f);
         Assert.True(target.Stunned());
         HPBar bar = Field<HPBar>(target, typeof(Unit), "hpBar");
         Assert.Equal(2 / 3f, Field<Image>(bar, typeof(HPBar), "fill").fillAmount, 3);
-        Assert.Equal(target.transform.position.z, bar.transform.position.z, 3);
         Assert.False(Field<Image>(bar, typeof(HPBar), "stun").gameObject.activeSelf); //no stun recovery here
+        foreach (Unit u in new[] { target, Main.player })
+        {
+            Assert.True(Vector3.Distance(u.transform.position + new Vector3(0, 2, 0), Field<HPBar>(u, typeof(Unit), "hpBar").transform.position) < 0.001f);
+        }
     }
 
     [Fact]
@@ -70,7 +73,7 @@ public class EffectTests
         Scene.Play("0.2");
         Scene.Play("0.05 Mouse0");
         Scene.Play("0.1");
-        Assert.Equal(2, Game.Health(squished));
+        Assert.Equal(2, Scene.Health(squished));
         Assert.True(squished.transformAnimations.transform.localScale.y < 0.9f);
         Assert.True(squished.Interrupted() && !squished.Stunned());
     }
@@ -84,10 +87,10 @@ public class EffectTests
         Scene.Play("0.05 Mouse1");
         Assert.True(player.IsInvulnerable());
         player.Damage(1, enemy.PrimaryAction, enemy, enemy, Vector3.forward);
-        Assert.Equal(3, Game.Health(player));
+        Assert.Equal(3, Scene.Health(player));
         Scene.Play("0.3");
         player.Damage(1, enemy.PrimaryAction, enemy, enemy, Vector3.forward);
-        Assert.Equal(2, Game.Health(player));
+        Assert.Equal(2, Scene.Health(player));
     }
 
     [Fact]
@@ -96,7 +99,7 @@ public class EffectTests
         Apple attacker = AttackerAt("Apple", 1);
         float z = attacker.transform.position.z;
         Scene.Play("0.15 Mouse0");
-        Assert.Equal(3, Game.Health(Main.player));
+        Assert.Equal(3, Scene.Health(Main.player));
         Assert.True(attacker.Interrupted() && attacker.CurrentAction == null);
         Assert.True(attacker.PrimaryAction.CheckStageType(ActionStage.Type.Cooldown));
         Scene.Play("0.3");
@@ -114,10 +117,10 @@ public class EffectTests
         Scene.Play("0.0166 Mouse1"); //a shove (stopped by the unit beside), then the flip
         Scene.Play("0.1 Mouse0");
         Until(() => attacker.transform.position.x > 1);
-        Assert.Equal(3, Game.Health(attacker)); //carried first, slammed when the swing ends
+        Assert.Equal(3, Scene.Health(attacker)); //carried first, slammed when the swing ends
         Scene.Play("0.4");
-        Assert.Equal(3, Game.Health(Main.player));
-        Assert.Equal(1, Game.Health(attacker));
+        Assert.Equal(3, Scene.Health(Main.player));
+        Assert.Equal(1, Scene.Health(attacker));
         Assert.True(attacker.transformAnimations.transform.localScale.y < 0.9f);
         Assert.True(Vector3.Distance(attacker.Get2DPosition(), new Vector3(2.66f, 0, 0)) < 0.5f); //the tip: behind Peach, facing -x
         Assert.Equal(Vector3.zero, Main.player.Get2DPosition());
@@ -135,24 +138,9 @@ public class EffectTests
         Until(() => Main.player.CurrentAction == null);
         Assert.True(target.transform.position.z < 5.6f);
         Assert.True(Mathf.Abs(target.transform.position.x) < 0.1f);
-        Assert.Equal(1, Game.Health(target));
+        Assert.Equal(1, Scene.Health(target));
         Scene.Play("0.5");
         Assert.True(target.Stunned());
-    }
-
-    [Fact]
-    public void PearEatingItsMissile_HealsOneUpToMaxPlusOne()
-    {
-        Game.Start("ground -12 -12 12 12", "Pear 0 -6 Player", "Apple 10 10 Dead");
-        Unit pear = Main.player;
-        Scene.Play("0.02 mouse 0 0");
-        Scene.Play("0.05 Mouse1");
-        Scene.Play("0.35");
-        Scene.Play("0.05 Mouse0");
-        Until(() => pear.CurrentAction == null);
-        Assert.Equal(4, Game.Health(pear));
-        pear.Heal(1);
-        Assert.Equal(4, Game.Health(pear));
     }
 
     [Fact]
@@ -162,9 +150,9 @@ public class EffectTests
         Unit player = Main.player;
         player.Damage(2, null, null, null, Vector3.zero);
         Scene.Play("0.5");
-        Assert.True(player.dead);
-        Assert.Equal("Apple", DeathText("deathCasterText"));
-        Assert.Equal("Slash", DeathText("deathActionText"));
+        Assert.True(player.dead && !Main.ingame);
+        Assert.Equal(("Apple", new Color(1, 0.25f, 0.2f)), (DeathText("deathCasterText").text, DeathText("deathCasterText").color));
+        Assert.Equal(("Slash", Color.white), (DeathText("deathActionText").text, DeathText("deathActionText").color));
         Scene.Play("2.5");
         Assert.True(player.LoadedForPlay);
         Scene.Play("0.6");
@@ -176,11 +164,11 @@ public class EffectTests
     {
         AttackerAt("Apple", 1);
         Scene.Play("0.15 Mouse0 mouse 0 -3");
-        Assert.Equal(2, Game.Health(Main.player));
+        Assert.Equal(2, Scene.Health(Main.player));
         AttackerAt("Apple", 0);
         Scene.Play("0.05 Mouse0");
         Scene.Play("0.4");
-        Assert.Equal(2, Game.Health(Main.player));
+        Assert.Equal(2, Scene.Health(Main.player));
     }
 
     [Fact]
@@ -210,14 +198,14 @@ public class EffectTests
         Scene.Play("0.3 Mouse1");
         Until(() => pear.transform.position.y > 1);
         pear.Damage(1, null, null, null, Vector3.zero);
-        Assert.Equal(3, Game.Health(pear));
+        Assert.Equal(3, Scene.Health(pear));
         Until(() => pear.CurrentAction == null);
         pear.AddPlayerTransferCharge(4, null);
         Scene.Play("0.1 Space mouse 6 0");
         Scene.Play("0.0166");
         Assert.True(pear.IsInvulnerable());
         pear.Damage(1, null, null, null, Vector3.zero);
-        Assert.Equal(3, Game.Health(pear));
+        Assert.Equal(3, Scene.Health(pear));
         Until(() => Main.player == apple);
         Assert.False(pear.IsInvulnerable());
     }

@@ -17,9 +17,4 @@ public static class Game
     {
         return Object.FindObjectsOfType<Unit>().OfType<T>().ElementAt(index);
     }
-
-    public static int Health(Unit unit)
-    {
-        return Scene.Health(unit);
-    }
 }

@@ -47,9 +47,11 @@ public class LevelTests
     [Fact]
     public void WallsOfOneGroupConnectTowardNeighbours_LoseThemWhenOneGoes_AndPathingAvoidsThem()
     {
-        Level level = LoadLevel("ground -4 -4 4 4", "Wall 0 0", "Wall 2 0", "Wall 0 2");
+        Level level = LoadLevel("ground -4 -4 4 4", "Wall 0 0", "Wall 2 0", "Wall 0 2", "Wall -2 -2");
         WallObject wall = (WallObject)level.layers[1][Vector3Int.zero], right = (WallObject)level.layers[1][new Vector3Int(2, 0, 0)];
         Assert.Equal(new[] { "0.00 0.50 1.00 1.00", "0.50 0.00 1.00 1.00", "0.00 0.00 2.00 2.00" }, wall.GetBlockers().Select(B));
+        Assert.Equal(new[] { "1.50 0.00 1.00 1.00", "2.00 0.00 2.00 2.00" }, right.GetBlockers().Select(B));
+        Assert.Equal(new[] { "-2.00 -2.00 2.00 2.00" }, ((WallObject)level.layers[1][new Vector3Int(-2, 0, -2)]).GetBlockers().Select(B)); //a diagonal is no neighbour
         Assert.Equal(4, Object.FindObjectsOfType<WallConnector>().Length);
         Assert.False(Pathing.DirectPathHasNoWalls(new Vector3(-3, 0, 0.5f), new Vector3(3, 0, 0.5f), 0.5f));
 
@@ -173,16 +175,6 @@ public class LevelTests
         Assert.Equal(new Vector3(-3, 0, -3), Pathing.instance.GetClosestPoint(new Vector3(-3.1f, 0, -2.9f), 0.5f).pos);
         Assert.True(Pathing.CheckConditionOnPoint(new Vector3(0.5f, 0, 0.5f), p => p.hole));
         Assert.False(Pathing.IsPathable(new Vector3(-1.2f, 0, 0), 0.5f));
-    }
-
-    [Fact]
-    public void TilingWithAndWithoutANeighbour()
-    {
-        Level level = LoadLevel("ground -6 -6 6 6", "Wall -4 -4", "Wall 0 0", "Wall 2 2", "Wall 0 -2");
-        Assert.Equal(new[] { "-4.00 -4.00 2.00 2.00" }, ((WallObject)level.layers[1][new Vector3Int(-4, 0, -4)]).GetBlockers().Select(B));
-        Assert.Equal(new[] { "2.00 2.00 2.00 2.00" }, ((WallObject)level.layers[1][new Vector3Int(2, 0, 2)]).GetBlockers().Select(B));
-        Assert.Equal(new[] { "0.00 -0.50 1.00 1.00", "0.00 0.00 2.00 2.00" }, ((WallObject)level.layers[1][Vector3Int.zero]).GetBlockers().Select(B));
-        Assert.Equal(new[] { "0.00 -1.50 1.00 1.00", "0.00 -2.00 2.00 2.00" }, ((WallObject)level.layers[1][new Vector3Int(0, 0, -2)]).GetBlockers().Select(B));
     }
 
     [Fact]

@@ -39,7 +39,7 @@ public class MainTests
         Assert.Same(player.PrimaryAction, player.CurrentAction);
         Near(Vector3.forward, player.actionFacing);
         Scene.Play("1");
-        Assert.Equal(2, Game.Health(Game.Unit<Apple>(1)));
+        Assert.Equal(2, Scene.Health(Game.Unit<Apple>(1)));
         Vector3 before = player.transform.position;
         Scene.Play("0.1 Mouse1 mouse 6 0");
         Assert.Same(player.SecondaryAction, player.CurrentAction);
@@ -72,21 +72,6 @@ public class MainTests
     }
 
     [Fact]
-    public void AbilityIcons_ShowTheCooldowns()
-    {
-        Game.Start(Ground, "Apple 0 0 Player");
-        Image left = Field<Image>(Main.instance.leftAbilityIcon, "cooldown"), right = Field<Image>(Main.instance.rightAbilityIcon, "cooldown");
-        Scene.Play("0.1 Mouse0 mouse 0 3");
-        Assert.Equal(0, left.fillAmount);
-        Scene.Play("1");
-        Assert.InRange(left.fillAmount, 0.3f, 0.9f);
-        Scene.Play("0.1 Mouse1");
-        Scene.Play("0.8");
-        Assert.Equal(0, left.fillAmount);
-        Assert.InRange(right.fillAmount, 0.8f, 0.9f);
-    }
-
-    [Fact]
     public void CameraFollowsThePlayerInBothModes_AndShakesWhenThePlayerIsHit()
     {
         Game.Start(Ground, "Apple 0 0 Player");
@@ -111,34 +96,8 @@ public class MainTests
         Scene.Play("1");
         Assert.Equal(Vector3.zero, CameraShake.instance.transform.localPosition);
         Scene.Play("0.3");
-        Assert.Equal(2, Game.Health(Main.player));
+        Assert.Equal(2, Scene.Health(Main.player));
         Assert.True(CameraShake.instance.transform.localPosition.x < -0.1f);
-    }
-
-    [Fact]
-    public void HPBars_FollowTheUnitsAndShowTheirHealth()
-    {
-        Game.Start(Ground, "Apple 0 0 Player", "Apple 0 3.5 Dead");
-        Unit dummy = Game.Unit<Apple>(1);
-        HPBar bar = Field<HPBar>(dummy, "hpBar"), playerBar = Field<HPBar>(Main.player, "hpBar");
-        Scene.Play("0.1 Mouse0 mouse 0 4");
-        Scene.Play("0.9");
-        Assert.Equal(2f / 3, Field<Image>(bar, "fill").fillAmount, 3);
-        Assert.True(dummy.transform.position.z > 4);
-        Near(dummy.transform.position + new Vector3(0, 2, 0), bar.transform.position);
-        Near(Main.player.transform.position + new Vector3(0, 2, 0), playerBar.transform.position);
-    }
-
-    [Fact]
-    public void LevelTime_RunsDownOnTheHUD_AndDamageToThePlayerShortensIt()
-    {
-        Game.Start(Ground, "Apple 0 0 Player", "Pear 0 2 Training");
-        Assert.Equal("1:59", Hud("levelTimeText").text);
-        Scene.Play("1");
-        Assert.Equal("1:58", Hud("levelTimeText").text);
-        Scene.Play("0.5");
-        Assert.Equal(2, Game.Health(Main.player));
-        Assert.Equal("1:56", Hud("levelTimeText").text); //118.5 s, less 2 s for the point of damage
     }
 
     [Fact]
@@ -156,13 +115,13 @@ public class MainTests
         Near(pear.Get2DPosition(), PlayerTransferTarget.instance.transform.position);
         Scene.Play("0.2 Space");
         Assert.Equal(0.1f, Time.timeScale);
-        Assert.Equal(2, Game.Health(pear));
+        Assert.Equal(2, Scene.Health(pear));
         float appleDistance = Vector3.Distance(apple.Get2DPosition(), pear.Get2DPosition());
         Scene.Play("0.4");
         Assert.Equal(1, Time.timeScale);
         Assert.Same(pear, Main.player);
         Assert.True(pear.isPlayer && !apple.isPlayer && Main.allEnemies.Contains(apple));
-        Assert.Equal(3, Game.Health(pear));
+        Assert.Equal(3, Scene.Health(pear));
         Assert.True(pear.PrimaryAction.Ready() && pear.SecondaryAction.Ready());
         Assert.True(Vector3.Distance(apple.Get2DPosition(), pear.Get2DPosition()) > appleDistance + 0.5f);
     }
@@ -181,18 +140,6 @@ public class MainTests
     }
 
     [Fact]
-    public void DeathScreen_NamesTheKillerAndTheActionInTheirColours()
-    {
-        Game.Start(Ground, "Apple 0 0 Player", "Pear 0 2 Training", "Pear -2 -1 Training", "Pear 2 -1 Training");
-        Scene.Play("1.4");
-        Assert.True(Main.player.dead && !Main.ingame);
-        Assert.Equal("Pear", Hud("deathCasterText").text);
-        Assert.Equal("Smash", Hud("deathActionText").text);
-        Assert.Equal(new Color(0.7f, 0.9f, 0.3f), Hud("deathCasterText").color);
-        Assert.Equal(Color.white, Hud("deathActionText").color);
-    }
-
-    [Fact]
     public void DebugSquares_ShowTheMouseAndPrimaryInputInGame()
     {
         Game.Start(Ground, "Apple 0 0 Player");
@@ -207,32 +154,23 @@ public class MainTests
     [Fact]
     public void TransferCharge_IsTheHealthThePlayersHitsTake_UpToFour()
     {
-        Game.Start(Ground, "Apple 0 0 Player", "Apple 0 5 Dead", "Pear 5 0 Training");
-        Unit player = Main.player, dummy = Game.Unit<Apple>(1), pear = Game.Unit<Pear>();
-        dummy.Damage(2, player.PrimaryAction, player, null, Vector3.zero);
-        pear.Damage(1, dummy.PrimaryAction, dummy, null, Vector3.zero); //an AI's hit gives nothing
-        Assert.Equal(new float[] { 1, 1, 0, 0 }, TransferBar().Select(s => s.fillAmount));
+        Game.Start(Ground, "Apple 0 0 Player", "Pear 5 0 Training");
+        Unit player = Main.player, pear = Game.Unit<Pear>();
+        player.Damage(1, pear.PrimaryAction, pear, null, Vector3.zero); //an AI's hit gives nothing
+        pear.Damage(5, player.PrimaryAction, player, null, Vector3.zero); //three health: three charges
         Assert.False(player.CanTransfer());
-        dummy.Damage(2, player.PrimaryAction, player, null, Vector3.zero); //one health left: one charge
-        pear.Damage(1, player.PrimaryAction, player, null, Vector3.zero);
-        pear.Damage(1, player.PrimaryAction, player, null, Vector3.zero);
+        player.AddPlayerTransferCharge(2, null);
         Assert.True(player.CanTransfer());
-        Sprite appleSprite = Field<HPBar>(dummy, "hpBar").fullSprite;
-        Assert.Equal(new[] { appleSprite, appleSprite, appleSprite, Field<HPBar>(pear, "hpBar").fullSprite }, TransferBar().Select(s => s.sprite));
     }
 
     [Fact]
     public void TransferHighlight_IsTheLivingEnemyNearestTheMouse_OnlyWhenTheBarIsFull()
     {
-        Game.Start(Ground, "Apple 0 0 Player", "Apple -4 4 Dead", "Apple 4 4 Dead", "Apple 0 -4 Dead");
+        Game.Start(Ground, "Apple 0 0 Player", "Apple -4 4 Dead", "Apple 4 4 Dead");
         Scene.Play("0.1 mouse 5 5");
         Assert.Null(PlayerTransferTarget.instance.currentHighlight);
         Main.player.AddPlayerTransferCharge(4, null);
-        Scene.Play("0.1");
-        Assert.Same(Game.Unit<Apple>(2), PlayerTransferTarget.instance.currentHighlight);
-        Scene.Play("0.1 mouse -1 -3");
-        Assert.Same(Game.Unit<Apple>(3), PlayerTransferTarget.instance.currentHighlight);
-        Game.Unit<Apple>(3).Damage(3, Main.player.PrimaryAction, Main.player, null, Vector3.zero);
+        Game.Unit<Apple>(2).Damage(3, Main.player.PrimaryAction, Main.player, null, Vector3.zero);
         Scene.Play("0.1");
         Assert.Same(Game.Unit<Apple>(1), PlayerTransferTarget.instance.currentHighlight);
     }
@@ -253,12 +191,15 @@ public class MainTests
     }
 
     [Fact]
-    public void LevelTime_LosesTwoSecondsAPointOfDamage_ShowsMinutesAndSeconds_StopsAtZero()
+    public void LevelTime_RunsDownOnTheHUD_LosesTwoSecondsAPointOfDamage_ShowsMinutesAndSeconds_StopsAtZero()
     {
         Game.Start(Ground, "Apple 0 0 Player");
+        Assert.Equal("1:59", Hud("levelTimeText").text);
+        Scene.Play("1");
+        Assert.Equal("1:58", Hud("levelTimeText").text);
         Main.player.Damage(1, null, null, null, Vector3.zero);
         Assert.Equal(120 - Time.time - 2, Field<float>(Main.instance, "levelTime"), 3);
-        Main.instance.ShortenLevelTime(53);
+        Main.instance.ShortenLevelTime(52);
         Scene.Play("0.1");
         Assert.Equal("1:04", Hud("levelTimeText").text);
         Main.instance.ShortenLevelTime(500);

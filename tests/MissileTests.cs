@@ -46,7 +46,7 @@ public class MissileTests
     }
 
     [Fact]
-    public void PearPrimaryCombo_PullsPearToItsMissile_EatsItAndHeals()
+    public void PearPrimaryCombo_PullsPearToItsMissile_EatsItAndHealsOneUpToMaxPlusOne()
     {
         Game.Start(Ground, "Pear 0 0 Player");
         Pear pear = Game.Unit<Pear>();
@@ -56,7 +56,9 @@ public class MissileTests
         Assert.Equal("PrimaryCombo/Execute", Scene.ActionName(pear));
         Scene.Play("0.5");
         Assert.Equal("-", Scene.ActionName(pear));
-        Assert.Equal(4, Game.Health(pear));
+        Assert.Equal(4, Scene.Health(pear));
+        pear.Heal(1);
+        Assert.Equal(4, Scene.Health(pear));
         Assert.True(pear.transform.position.z > 3);
         Assert.Equal(0, ActiveCount<Missile>());
     }
@@ -73,7 +75,7 @@ public class MissileTests
         Scene.Play("0.1 Mouse0");
         Scene.Play("0.2");
         Assert.Equal("-", Scene.ActionName(pear));
-        Assert.Equal(3, Game.Health(pear));
+        Assert.Equal(3, Scene.Health(pear));
         Assert.True(pear.transform.position.z <= before.z);
     }
 
@@ -86,9 +88,9 @@ public class MissileTests
         Scene.Play("0.45 Mouse0");
         Scene.Play("0.5 Mouse1");
         Assert.Equal("SecondaryCombo/Execute", Scene.ActionName(Game.Unit<Peach>()));
-        Assert.Equal(3, Game.Health(apple));
+        Assert.Equal(3, Scene.Health(apple));
         Scene.Play("0.8");
-        Assert.Equal(2, Game.Health(apple));
+        Assert.Equal(2, Scene.Health(apple));
         Assert.True(apple.transform.position.z > 6.5f);
     }
 
@@ -100,9 +102,9 @@ public class MissileTests
         Scene.Play("0.1 mouse 0 6");
         Scene.Play("0.7 Mouse0");
         Scene.Play("0.5");
-        Assert.Equal(2, Game.Health(first));
+        Assert.Equal(2, Scene.Health(first));
         Assert.True(first.transform.position.z > 3.5f);
-        Assert.Equal(3, Game.Health(second));
+        Assert.Equal(3, Scene.Health(second));
         Assert.Equal(0, ActiveCount<Missile>());
     }
 
@@ -118,10 +120,10 @@ public class MissileTests
         Assert.Equal("PrimaryCharged/Channel", Scene.ActionName(strawberry));
         Scene.Play("0.3 Mouse1");
         Scene.Play("0.3");
-        Assert.Equal(2, Game.Health(center));
+        Assert.Equal(2, Scene.Health(center));
         Assert.Equal("SecondaryChargedCombo/Execute", Scene.ActionName(strawberry));
         Scene.Play("1");
-        Assert.Equal(new[] { 1, 2, 3, 3 }, new[] { center, right, walled, behind }.Select(Game.Health));
+        Assert.Equal(new[] { 1, 2, 3, 3 }, new[] { center, right, walled, behind }.Select(Scene.Health));
     }
 
     [Theory]
