@@ -37,12 +37,6 @@ namespace UnityEngine
         }
         static bool Live(MonoBehaviour b) => !b.destroyed && !b.gameObject.placeholder && b.enabled && b.gameObject.activeInHierarchy;
 
-        public static void Run(float seconds)
-        {
-            int frames = (int)Math.Round(seconds / frameSeconds);
-            for (int i = 0; i < frames; i++) Frame();
-        }
-
         public static void Reset()
         {
             foreach (GameObject g in Scene.objects) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
@@ -55,7 +49,6 @@ namespace UnityEngine
             Resources.cache.Clear();
             Scene.hover = null;
             Scene.reported.Clear();
-            Camera.explicitMain = null;
             Time.Reset();
             Input.Reset();
             Random.Reseed();
@@ -251,10 +244,8 @@ namespace UnityEngine
         public static float deltaTime => 1f / 60f * timeScale;
         public static float unscaledDeltaTime => 1f / 60f;
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static int frameCount { get; private set; }
-        internal static void Advance() { time += deltaTime; unscaledTime += unscaledDeltaTime; frameCount++; }
-        internal static void Reset() { time = 0; unscaledTime = 0; frameCount = 0; timeScale = 1; }
+        internal static void Advance() { time += deltaTime; }
+        internal static void Reset() { time = 0; timeScale = 1; }
     }
 
     public static partial class Screen

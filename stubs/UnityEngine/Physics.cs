@@ -9,15 +9,12 @@ namespace UnityEngine
     {
         Vector3 _direction;
         public Vector3 origin { get; set; }
-        public Vector3 direction { get => _direction; set => _direction = value.normalized; }
+        public Vector3 direction { get => _direction; }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
-        public Vector3 GetPoint(float distance) => origin + direction * distance;
     }
 
     public partial struct RaycastHit
     {
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider == null ? null : collider.transform;
@@ -26,7 +23,7 @@ namespace UnityEngine
     public abstract partial class Collider : Component
     {
         public bool enabled = true;
-        internal abstract bool Cast(Ray ray, float inflate, out float distance, out Vector3 normal);
+        internal abstract bool Cast(Ray ray, float inflate, out float distance);
         public abstract Vector3 ClosestPoint(Vector3 position);
     }
 
@@ -42,16 +39,15 @@ namespace UnityEngine
             float r = WorldRadius;
             return d.sqrMagnitude <= r * r ? p : c + d.normalized * r;
         }
-        internal override bool Cast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        internal override bool Cast(Ray ray, float inflate, out float distance)
         {
             Vector3 c = WorldCenter, oc = ray.origin - c;
             float r = WorldRadius + inflate, b = Vector3.Dot(oc, ray.direction), cc = oc.sqrMagnitude - r * r;
-            distance = 0; normal = Vector3.zero;
+            distance = 0;
             if (cc <= 0) return false;
             float disc = b * b - cc;
             if (disc < 0 || b > 0) return false;
             distance = -b - MathF.Sqrt(disc);
-            normal = (ray.GetPoint(distance) - c).normalized;
             return true;
         }
     }
@@ -71,31 +67,28 @@ namespace UnityEngine
             Box(0, out Vector3 min, out Vector3 max);
             return new Vector3(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y), Mathf.Clamp(p.z, min.z, max.z));
         }
-        internal override bool Cast(Ray ray, float inflate, out float distance, out Vector3 normal)
+        internal override bool Cast(Ray ray, float inflate, out float distance)
         {
             Box(inflate, out Vector3 min, out Vector3 max);
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            int axis = 0;
-            distance = 0; normal = Vector3.zero;
+            distance = 0;
             for (int i = 0; i < 3; i++)
             {
                 float o = ray.origin[i], d = ray.direction[i];
                 if (MathF.Abs(d) < 1e-9f) { if (o < min[i] || o > max[i]) return false; continue; }
                 float t1 = (min[i] - o) / d, t2 = (max[i] - o) / d;
                 if (t1 > t2) (t1, t2) = (t2, t1);
-                if (t1 > tmin) { tmin = t1; axis = i; }
+                if (t1 > tmin) { tmin = t1; }
                 tmax = Math.Min(tmax, t2);
             }
             if (tmin > tmax || tmin <= 0) return false;
             distance = tmin;
-            normal[axis] = -Mathf.Sign(ray.direction[axis]);
             return true;
         }
     }
 
     public static partial class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
@@ -108,9 +101,9 @@ namespace UnityEngine
             bool found = false;
             foreach (Collider c in Candidates(layerMask))
             {
-                if (c.Cast(ray, 0, out float d, out Vector3 n) && d <= maxDistance && (!found || d < hit.distance))
+                if (c.Cast(ray, 0, out float d) && d <= maxDistance && (!found || d < hit.distance))
                 {
-                    hit = new RaycastHit { point = ray.GetPoint(d), normal = n, distance = d, collider = c };
+                    hit = new RaycastHit { distance = d, collider = c };
                     found = true;
                 }
             }
@@ -119,12 +112,6 @@ namespace UnityEngine
 
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
             Nearest(new Ray(origin, direction), maxDistance, layerMask, out _);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Nearest(new Ray(origin, direction), maxDistance, layerMask, out hitInfo);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Nearest(ray, maxDistance, layerMask, out hitInfo);
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers) =>
-            Nearest(ray, maxDistance, layerMask, out _);
 
         // The sphere swept along the ray: colliders it starts in give distance 0; boxes are widened by the radius.
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
@@ -135,9 +122,9 @@ namespace UnityEngine
             {
                 Vector3 closest = c.ClosestPoint(origin);
                 if ((closest - origin).sqrMagnitude <= radius * radius)
-                    hits.Add(new RaycastHit { point = closest, normal = -direction.normalized, distance = 0, collider = c });
-                else if (c.Cast(ray, radius, out float d, out Vector3 n) && d <= maxDistance)
-                    hits.Add(new RaycastHit { point = c.ClosestPoint(ray.GetPoint(d)), normal = n, distance = d, collider = c });
+                    hits.Add(new RaycastHit { distance = 0, collider = c });
+                else if (c.Cast(ray, radius, out float d) && d <= maxDistance)
+                    hits.Add(new RaycastHit { distance = d, collider = c });
             }
             return hits.ToArray();
         }

@@ -7,16 +7,13 @@ namespace UnityEngine
 {
     public partial class Camera : Behaviour
     {
-        internal static Camera explicitMain;
         public float fieldOfView = 60;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000;
         public float aspect => (float)Screen.width / Screen.height;
-        // The first enabled, active camera made, unless one was set.
+        // The first enabled, active camera made.
         public static Camera main
         {
-            get => explicitMain != null ? explicitMain : Scene.cameras.FirstOrDefault(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy);
-            set => explicitMain = value;
+            get => Scene.cameras.FirstOrDefault(c => !c.destroyed && c.enabled && c.gameObject.activeInHierarchy);
         }
         float TanHalf => MathF.Tan(fieldOfView * Mathf.Deg2Rad / 2);
         public Ray ScreenPointToRay(Vector3 p)
@@ -50,10 +47,9 @@ namespace UnityEngine
 
     public partial class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial = new Material();
         internal Dictionary<string, object> block = new Dictionary<string, object>();
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
+        public Material material { set => sharedMaterial = value; }
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties == null ? new Dictionary<string, object>() : new Dictionary<string, object>(properties.values);
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.values.Clear(); foreach (var kv in block) dest.values[kv.Key] = kv.Value; }
     }
@@ -82,17 +78,14 @@ namespace UnityEngine
     public partial class Animator : Behaviour
     {
         internal Dictionary<string, (AnimatorControllerParameterType type, object value)> values = new Dictionary<string, (AnimatorControllerParameterType, object)>();
-        internal string state = "";
         internal float stateTime = Time.time;
         public float speed = 1;
         public AnimatorControllerParameter[] parameters => values.Select(kv => new AnimatorControllerParameter { name = kv.Key, type = kv.Value.type }).ToArray();
         void Set(string n, AnimatorControllerParameterType t, object v) => values[n] = (t, v);
-        T Get<T>(string n) => values.TryGetValue(n, out var v) && v.value is T x ? x : default;
         public void SetTrigger(string n) => Set(n, AnimatorControllerParameterType.Trigger, true);
         public void ResetTrigger(string n) => Set(n, AnimatorControllerParameterType.Trigger, false);
         public void SetFloat(string n, float v) => Set(n, AnimatorControllerParameterType.Float, v);
-        public float GetFloat(string n) => Get<float>(n);
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0) { state = stateName; stateTime = Time.time - normalizedTime / Math.Max(speed, 1e-6f); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0) { stateTime = Time.time - normalizedTime / Math.Max(speed, 1e-6f); }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) => Play(stateName, layer);
         public bool IsInTransition(int layerIndex) => false;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

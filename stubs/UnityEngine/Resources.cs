@@ -17,7 +17,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public override string ToString() => text;
     }
 
     public static partial class Resources
@@ -255,11 +254,10 @@ namespace UnityEngine
         {
             switch (e.ValueKind)
             {
-                case JsonValueKind.Null: return null;
                 case JsonValueKind.True: return true;
                 case JsonValueKind.False: return false;
-                case JsonValueKind.String: return t.IsEnum ? Enum.Parse(t, e.GetString()) : e.GetString();
-                case JsonValueKind.Number: return t.IsEnum ? Enum.ToObject(t, e.GetInt32()) : Convert.ChangeType(e.GetDouble(), t, CultureInfo.InvariantCulture);
+                case JsonValueKind.String: return e.GetString();
+                case JsonValueKind.Number: return Convert.ChangeType(e.GetDouble(), t, CultureInfo.InvariantCulture);
                 case JsonValueKind.Array:
                     if (t.IsArray || IsList(t))
                     {
@@ -271,10 +269,7 @@ namespace UnityEngine
                     float[] n = e.EnumerateArray().Select(x => x.GetSingle()).ToArray();
                     float At(int i) => i < n.Length ? n[i] : 0;
                     if (t == typeof(Color)) return new Color(At(0), At(1), At(2), n.Length > 3 ? n[3] : 1);
-                    if (t == typeof(Vector2)) return new Vector2(At(0), At(1));
                     if (t == typeof(Vector3)) return new Vector3(At(0), At(1), At(2));
-                    if (t == typeof(Vector3Int)) return new Vector3Int((int)At(0), (int)At(1), (int)At(2));
-                    if (t == typeof(Quaternion)) return n.Length == 4 ? new Quaternion(n[0], n[1], n[2], n[3]) : Quaternion.Euler(At(0), At(1), At(2));
                     throw new InvalidDataException("an array can't be a " + t.Name);
                 default:
                     if (e.TryGetProperty("prefab", out JsonElement prefab)) return Pick(Resources.LoadPrefab(prefab.GetString(), out _), t);
