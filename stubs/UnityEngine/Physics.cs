@@ -8,7 +8,7 @@ namespace UnityEngine
     public partial struct Ray
     {
         Vector3 _direction;
-        public Vector3 origin { get; set; }
+        public Vector3 origin { get; }
         public Vector3 direction { get => _direction; }
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
     }

@@ -74,21 +74,20 @@ namespace UnityEngine
         public float normalizedTime { get; internal set; }
     }
 
-    // Keeps the parameters set on it; the current state lasts 1 s and its normalizedTime grows by speed per second of game time.
+    // Keeps the parameters set on it; the current state lasts 1 s and its normalizedTime grows by 1 per second of game time.
     public partial class Animator : Behaviour
     {
         internal Dictionary<string, (AnimatorControllerParameterType type, object value)> values = new Dictionary<string, (AnimatorControllerParameterType, object)>();
         internal float stateTime = Time.time;
-        public float speed = 1;
         public AnimatorControllerParameter[] parameters => values.Select(kv => new AnimatorControllerParameter { name = kv.Key, type = kv.Value.type }).ToArray();
         void Set(string n, AnimatorControllerParameterType t, object v) => values[n] = (t, v);
         public void SetTrigger(string n) => Set(n, AnimatorControllerParameterType.Trigger, true);
         public void ResetTrigger(string n) => Set(n, AnimatorControllerParameterType.Trigger, false);
         public void SetFloat(string n, float v) => Set(n, AnimatorControllerParameterType.Float, v);
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0) { stateTime = Time.time - normalizedTime / Math.Max(speed, 1e-6f); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0) { stateTime = Time.time - normalizedTime; }
         public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1) => Play(stateName, layer);
         public bool IsInTransition(int layerIndex) => false;
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-            => new AnimatorStateInfo { normalizedTime = (Time.time - stateTime) * speed };
+            => new AnimatorStateInfo { normalizedTime = Time.time - stateTime };
     }
 }

@@ -230,22 +230,15 @@ namespace UnityEngine
             return null;
         }
 
-        // Prefab data: field values by C# name (fields, or settable properties of the stand-in's types).
+        // Prefab data: field values by C# name.
         internal static void Apply(object target, JsonElement fields, GameObject root)
         {
             foreach (JsonProperty p in fields.EnumerateObject())
             {
                 Type type = target.GetType();
                 FieldInfo f = null;
-                PropertyInfo prop = null;
-                for (Type t = type; t != null && f == null && prop == null; t = t.BaseType)
-                {
-                    f = t.GetField(p.Name, Declared);
-                    if (f == null) prop = t.GetProperty(p.Name, Declared);
-                    if (prop != null && !prop.CanWrite) prop = null;
-                }
+                for (Type t = type; t != null && f == null; t = t.BaseType) f = t.GetField(p.Name, Declared);
                 if (f != null) f.SetValue(target, Value(p.Value, f.FieldType, f.GetValue(target), root));
-                else if (prop != null) prop.SetValue(target, Value(p.Value, prop.PropertyType, prop.GetValue(target), root));
                 else throw new InvalidDataException($"{type.Name} has no field {p.Name}");
             }
         }
@@ -254,8 +247,6 @@ namespace UnityEngine
         {
             switch (e.ValueKind)
             {
-                case JsonValueKind.True: return true;
-                case JsonValueKind.False: return false;
                 case JsonValueKind.String: return e.GetString();
                 case JsonValueKind.Number: return Convert.ChangeType(e.GetDouble(), t, CultureInfo.InvariantCulture);
                 case JsonValueKind.Array:
