@@ -107,6 +107,20 @@ public class EffectTests
     }
 
     [Fact]
+    public void Stun_AHitSoonAfterAStunEndsDoesNotStunAgain()
+    {
+        Game.Start("ground -8 -8 8 8", "Peach 0 0 Player", "Apple 0 2 Dead");
+        Apple target = Game.Unit<Apple>();
+        Scene.Play("0.02 mouse 0 5");
+        Scene.Play("0.1 Mouse1"); //the shove stuns with no damage
+        Assert.True(target.Stunned());
+        Scene.Play("0.2");
+        Scene.Play("0.1 Mouse0"); //the slash lands about 0.4 s after that stun ends
+        Until(() => Scene.Health(target) < 3);
+        Assert.False(target.Stunned());
+    }
+
+    [Fact]
     public void PeachFlip_CatchesTheAttacker_CarriesItToTheTipAndSlams()
     {
         Game.Start("ground -8 -8 8 8", "Peach 0 0 Player", "Apple -1.5 0 Dead", "Apple 0 3 Aggressive");
@@ -124,6 +138,26 @@ public class EffectTests
         Assert.True(attacker.transformAnimations.transform.localScale.y < 0.9f);
         Assert.True(Vector3.Distance(attacker.Get2DPosition(), new Vector3(2.66f, 0, 0)) < 0.5f); //the tip: behind Peach, facing -x
         Assert.Equal(Vector3.zero, Main.player.Get2DPosition());
+    }
+
+    [Fact]
+    public void PeachFlip_CanceledAfterTheCatch_TheNextFlipSlamsNoOne()
+    {
+        Game.Start("ground -8 -8 8 8", "Peach 0 0 Player", "Apple 0 1.5 Dead");
+        Unit peach = Main.player;
+        Apple caught = Game.Unit<Apple>();
+        Scene.Play("0.02 mouse 0 5");
+        Scene.Play("0.0166 Mouse1");
+        Scene.Play("0.1 Mouse0");
+        peach.Damage(1, caught.PrimaryAction, caught, caught, Vector3.zero); //caught as it strikes
+        Assert.True(peach.PrimaryCombo.CheckStage(ActionStage.Type.Execute, 1));
+        peach.AddStun(); //a hit from elsewhere cancels the swing
+        Scene.Play("5"); //the shove's cooldown
+        Scene.Play("0.0166 Mouse1");
+        Scene.Play("0.1 Mouse0");
+        Until(() => peach.CurrentAction == null);
+        Assert.Equal(3, Scene.Health(caught));
+        Assert.Equal(3, Scene.Health(peach));
     }
 
     [Fact]

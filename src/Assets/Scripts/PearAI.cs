@@ -239,7 +239,7 @@ public class PearAI {
             "AggressiveSecondaryCombo",
             () => AggressiveSecondaryCombo( caster ),
             () => AggressiveSecondaryComboScore( caster, 0.7f ),
-            () => AIConditionLibrary.TargetWithinSweep( caster, 20f ),
+            () => AIConditionLibrary.TargetWithinSweep( caster, 20f * Mathf.Deg2Rad ),
             () => !caster.PrimaryAction.ReadyOrChannel() || TargetLibrary.CheckStraightPathToPlayerHolesOnly( caster, Pear.primaryTravelDistance ),
             () => AIConditionLibrary.NoHolesOnPath( caster, caster.Get2DPosition() + caster.actionFacing * ( Pear.primaryTravelDistance + Pear.secondaryComboJumpDistance ) ),
             () => AIConditionLibrary.CanPerformSecondaryCombo( caster )

@@ -25,6 +25,11 @@ public class ActionComponent {
         }
     }
     public virtual void OnCancel() {
+        if (effects != null) {
+            foreach (var effect in effects) {
+                effect.OnCancel();
+            }
+        }
     }
     public virtual void OnParry() {
     }

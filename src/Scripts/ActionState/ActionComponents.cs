@@ -297,7 +297,7 @@ public class MoveComponent : ActionComponent {
             else {
                 float activeTimeUpperBound = moveTime * 0.9f;
                 //If in the constant speed portion
-                if (nextMoveTime < activeTimeUpperBound) {
+                if (!easeOut || nextMoveTime < activeTimeUpperBound) {
                     distanceFromOrigin = moveSpeed * nextMoveTime;
                 }
                 //If in the ending easing portion
@@ -318,8 +318,10 @@ public class MoveComponent : ActionComponent {
     public void SetMovement(float speed, float time) {
         if(easeIn && easeOut) {
             moveSpeed = speed * (1 / 0.9f);
-        } else {
+        } else if(easeIn || easeOut) {
             moveSpeed = speed * (1 / 0.95f);
+        } else {
+            moveSpeed = speed;
         }
         moveTime = time;
     }

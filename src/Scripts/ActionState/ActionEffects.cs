@@ -1,11 +1,13 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-//what happens to a unit an action (or a missile) reaches; the owner calls OnStart/OnFinish with its own
+//what happens to a unit an action (or a missile) reaches; the owner calls OnStart/OnFinish/OnCancel with its own
 public abstract class ActionEffect {
     public virtual void OnStart() {
     }
     public virtual void OnFinish() {
+    }
+    public virtual void OnCancel() {
     }
     public virtual void OnImpact(IActionEffectSource source, Unit target, Vector3 abilityLocation, Vector3 targetLocation) {
     }
@@ -53,6 +55,10 @@ public class DamageEffect : ActionEffect {
             Hit(hit.source, hit.target, hit.velocity);
         }
         heldHits.Clear();
+    }
+    public override void OnCancel() {
+        base.OnCancel();
+        heldHits.Clear(); //a canceled or parried cast lands none of its held hits
     }
     private void Hit(IActionEffectSource source, Unit target, Vector3 velocity) {
         Unit caster = source.GetCaster(); //a missile keeps the action that launched it, a unit hits during its current action

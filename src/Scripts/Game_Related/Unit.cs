@@ -638,6 +638,10 @@ public abstract class Unit : LevelLayerObject, IParryable, IHaveCollisionAgent, 
             currentAnim = interrupts.Peek().animationName; //1
 
             interrupts.Remove(a => !a.Update(), a => {
+                if (a.animationName == "Stun")
+                {
+                    stunRecoveryTimer.Activate(false); //the stun cooldown runs from the end of the stun
+                }
                 if (interrupts.Count == 0)
                 {
                     if (animations != null)

@@ -19,6 +19,13 @@ public class DebugSquare : MonoBehaviour
         instances[ID] = this;
     }
 
+    public void OnDestroy()
+    {
+        if (instances.TryGetValue(ID, out DebugSquare square) && square == this) {
+            instances.Remove(ID);
+        }
+    }
+
     public static void UpdateValue(string targetID, bool newValue) {
         if (!instances.ContainsKey(targetID)) {
             return;

@@ -54,8 +54,14 @@ public class TransformAnimations : MonoBehaviour
     }
     public void OnLoadForPlay() {
         squish = 1;
+        squishDirection = 0;
         transform.localScale = baseScale;
         yVelocity = 0;
+        if (yTimeLeft > 0) {
+            yTimeLeft = 0;
+            parentUnit.canFall = true;
+            transform.position = new Vector3(transform.position.x, baseYPosition, transform.position.z);
+        }
     }
     public void StartSquish() {
         squishDirection = -1;

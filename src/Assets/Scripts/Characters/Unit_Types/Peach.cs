@@ -384,7 +384,7 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
             return primaryChargedMoveComponent.GetRemainingMove() + primaryOffsetDist + primaryLength;
         }
         else if (CurrentAction == this.SecondaryCombo) {
-            return AIPrimaryChargedRange;
+            return primaryOffsetDist + secondaryComboLength;
         }
         else if (CurrentAction == this.SecondaryChargedCombo) {
             return primaryLength;

@@ -27,13 +27,13 @@ public class AIConditionLibrary {
 
     public static bool CanReachPlayer(Unit caster, float distance, float timeHorizon = 0f, bool walls = true, bool holes = false) {
         Vector3 playerPos = Main.player.Get2DPosition() + Main.player.GetExpectedTravel(timeHorizon);
-        if(Vector3.Distance(caster.transform.position, playerPos) > distance) {
+        if(Vector3.Distance(caster.Get2DPosition(), playerPos) > distance) {
             return false;
         }
-        if(walls && !Pathing.DirectPathHasNoWalls(caster.transform.position, playerPos, caster.GetCollisionAgent().GetColliderRadius())) {
+        if(walls && !Pathing.DirectPathHasNoWalls(caster.Get2DPosition(), playerPos, caster.GetCollisionAgent().GetColliderRadius())) {
             return false;
         }
-        if(holes && !Pathing.DirectPathHasNoHoles(caster.transform.position, playerPos, caster.GetCollisionAgent().GetColliderRadius())) {
+        if(holes && !Pathing.DirectPathHasNoHoles(caster.Get2DPosition(), playerPos, caster.GetCollisionAgent().GetColliderRadius())) {
             return false;
         }
         return true;

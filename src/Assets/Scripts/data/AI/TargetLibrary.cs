@@ -4,7 +4,7 @@ using System;
 
 public class TargetLibrary {
     public static Vector3 TargetAwayFromPlayer(Unit caster, float jitterRange) {
-        return caster.transform.position + (caster.transform.position - Main.player.Get2DPosition()) + new Vector3(UnityEngine.Random.value, 0f, UnityEngine.Random.value) * jitterRange;
+        return caster.transform.position + (caster.transform.position - Main.player.Get2DPosition()) + new Vector3(UnityEngine.Random.value - 0.5f, 0f, UnityEngine.Random.value - 0.5f) * jitterRange;
     }
 
     public static Vector3 TargetSecondaryForBackstab(Unit caster, float sideRange = 2f) {
@@ -64,7 +64,7 @@ public class TargetLibrary {
     }
 
     public static Vector3 TargetPlayerWithJitter(float timeHorizon, float jitterRange) {
-        return TargetPlayer(timeHorizon) + new Vector3(UnityEngine.Random.value, 0f, UnityEngine.Random.value) * jitterRange;
+        return TargetPlayer(timeHorizon) + new Vector3(UnityEngine.Random.value - 0.5f, 0f, UnityEngine.Random.value - 0.5f) * jitterRange;
     }
 
     public static Vector3 GetClosestPathable(Unit caster, Vector3 pos) {
