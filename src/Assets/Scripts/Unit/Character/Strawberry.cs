@@ -83,79 +83,79 @@ public class Strawberry : Unit, ILevelLayerOptions, IGiveAIInfo
 	{
 		base.OnFirstTimeLoadForPlay();
 		SearchChannelComponent searchChannelComponent = new SearchChannelComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryRange), true, 1f, true, 0f);
-		SearchHoldComponent aComponent = new SearchHoldComponent(searchChannelComponent, true);
-		LaunchMissileComponent aComponent2 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryMissileSpeed, Strawberry.primaryRange, 0f, true, true, carrotTransform, false, 0f);
-		AnimationTriggerComponent aComponent3 = new AnimationTriggerComponent(this, "Channel", true);
-		AnimationTriggerComponent aComponent4 = new AnimationTriggerComponent(this, "Attack", true);
+		SearchHoldComponent primaryHolding = new SearchHoldComponent(searchChannelComponent, true);
+		LaunchMissileComponent primaryLaunch = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryMissileSpeed, Strawberry.primaryRange, 0f, true, true, carrotTransform, false, 0f);
+		AnimationTriggerComponent channelAnimation = new AnimationTriggerComponent(this, "Channel", true);
+		AnimationTriggerComponent attackAnimation = new AnimationTriggerComponent(this, "Attack", true);
 		this.PrimaryAction = new Action(this, new ActionStage[]
 		{
 			new ActionStage(ActionStage.Type.Channel, Strawberry.primaryChannelTime, new ActionComponent[]
 			{
 				searchChannelComponent,
-				aComponent3
+				channelAnimation
 			}),
-			new ActionStage(ActionStage.Type.Hold, Strawberry.primaryHoldTime, aComponent),
+			new ActionStage(ActionStage.Type.Hold, Strawberry.primaryHoldTime, primaryHolding),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryLaunchMissileTime, new ActionComponent[]
 			{
-				aComponent2,
-				aComponent4
+				primaryLaunch,
+				attackAnimation
 			}),
 			new ActionStage(ActionStage.Type.Cooldown, Strawberry.primaryCooldown, null)
 		});
-		MoveComponent aComponent5 = new MoveComponent(this, Strawberry.primaryComboDistance / Strawberry.primaryComboJumpTime, Strawberry.primaryComboJumpTime, 0f, true, true, false);
-		JumpComponent aComponent6 = new JumpComponent(this, 2.25f);
-		AnimationTriggerComponent aComponent7 = new AnimationTriggerComponent(this, "LeapChannel", true);
-		AnimationTriggerComponent aComponent8 = new AnimationTriggerComponent(this, "Leap", false);
+		MoveComponent leapMove = new MoveComponent(this, Strawberry.primaryComboDistance / Strawberry.primaryComboJumpTime, Strawberry.primaryComboJumpTime, 0f, true, true, false);
+		JumpComponent leapJump = new JumpComponent(this, 2.25f);
+		AnimationTriggerComponent leapChannelAnimation = new AnimationTriggerComponent(this, "LeapChannel", true);
+		AnimationTriggerComponent leapAnimation = new AnimationTriggerComponent(this, "Leap", false);
 		this.PrimaryCombo = new Action(this, new ActionStage[]
 		{
-			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryComboChannelTime, aComponent7),
+			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryComboChannelTime, leapChannelAnimation),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryComboJumpTime, new ActionComponent[]
 			{
-				aComponent5,
-				aComponent6,
-				aComponent8
+				leapMove,
+				leapJump,
+				leapAnimation
 			})
 		});
-		SearchExecuteComponent aComponent9 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 0f, true, 3, true, SearchExecuteComponent.Type.Fixed);
-		LaunchMissileComponent aComponent10 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform, false, 0f);
+		SearchExecuteComponent chargedChanneling = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 0f, true, 3, true, SearchExecuteComponent.Type.Fixed);
+		LaunchMissileComponent chargedLaunch = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform, false, 0f);
 		this.PrimaryChargedAction = new Action(this, new ActionStage[]
 		{
 			new ActionStage(ActionStage.Type.Channel, Strawberry.primaryChargedChannelTime, new ActionComponent[]
 			{
-				aComponent9
+				chargedChanneling
 			}),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryLaunchMissileTime, new ActionComponent[]
 			{
-				aComponent10,
-				aComponent4
+				chargedLaunch,
+				attackAnimation
 			})
 		});
-		MoveComponent aComponent11 = new MoveComponent(this, 0f, 0f, 0f, true, true, true);
-		AdvanceStageTrigger aTrigger = new AdvanceStageTrigger(this, true, 1, null);
-		AdvanceStageTrigger aTrigger2 = new AdvanceStageTrigger(this, true, 2, new AdvanceStageTrigger.Predicate(delegate(Unit U)
+		MoveComponent grappleMove = new MoveComponent(this, 0f, 0f, 0f, true, true, true);
+		AdvanceStageTrigger grappleHitTrigger = new AdvanceStageTrigger(this, true, 1, null);
+		AdvanceStageTrigger grappleMissTrigger = new AdvanceStageTrigger(this, true, 2, new AdvanceStageTrigger.Predicate(delegate(Unit U)
 		{
 			return U.CurrentAction != null && !U.CurrentAction.CheckStage(ActionStage.Type.Execute, 2);
 		}));
-		GrappleComponent aComponent12 = new GrappleComponent(aComponent11, aTrigger, Strawberry.secondaryGrappleTime);
-		MissileComponent aComponent13 = new EffectBasedMissileComponent(new ActionEffect[]
+		GrappleComponent grappleHook = new GrappleComponent(grappleMove, grappleHitTrigger, Strawberry.secondaryGrappleTime);
+		MissileComponent missOnFinish = new EffectBasedMissileComponent(new ActionEffect[]
 		{
-			new TriggerEffect(TriggerEffect.Type.Finish, aTrigger2)
+			new TriggerEffect(TriggerEffect.Type.Finish, grappleMissTrigger)
 		});
-		DelegateTrigger aTrigger3 = new DelegateTrigger(delegate()
+		DelegateTrigger hideStringTrigger = new DelegateTrigger(delegate()
 		{
 			this.grappleString.gameObject.SetActive(false);
 		});
-		MissileComponent aComponent14 = new EffectBasedMissileComponent(new ActionEffect[]
+		MissileComponent hideStringOnFinish = new EffectBasedMissileComponent(new ActionEffect[]
 		{
-			new TriggerEffect(TriggerEffect.Type.Finish, aTrigger3)
+			new TriggerEffect(TriggerEffect.Type.Finish, hideStringTrigger)
 		});
 		LaunchMissileComponent secondaryMissileComponent = new LaunchMissileComponent(this, new ObjectPool<Missile>("GrapplingHook", 5), new MissileComponent[]
 		{
-			aComponent12,
-			aComponent13,
-			aComponent14
+			grappleHook,
+			missOnFinish,
+			hideStringOnFinish
 		}, 40f, Strawberry.secondaryRange, 0f, true, false, grapplingHookTransform, true, 0f);
-		DelegateTrigger aTrigger4 = new DelegateTrigger(delegate()
+		DelegateTrigger recycleHookTrigger = new DelegateTrigger(delegate()
 		{
 			Missile lastMissile = secondaryMissileComponent.GetLastMissile();
 			if (lastMissile != null)
@@ -163,111 +163,111 @@ public class Strawberry : Unit, ILevelLayerOptions, IGiveAIInfo
 				lastMissile.Recycle();
 			}
 		});
-		DelegateTrigger aTrigger5 = new DelegateTrigger(delegate()
+		DelegateTrigger showStringTrigger = new DelegateTrigger(delegate()
 		{
 			this.grappleString.gameObject.SetActive(true);
 			this.grappleString.targets[0] = secondaryMissileComponent.GetLastMissile().GetVisualRoot();
 		});
-		ActionComponent aComponent15 = new TriggerComponent(TriggerComponent.Type.Finish, aTrigger4);
-		ActionComponent aComponent16 = new TriggerComponent(TriggerComponent.Type.Start, aTrigger5);
-		ActionComponent aComponent17 = new AddInvulnerabilityComponent(this, Strawberry.secondaryGrappleTime);
-		AnimationTriggerComponent aComponent18 = new AnimationTriggerComponent(this, "GrappleChannel", true);
-		AnimationTriggerComponent aComponent19 = new AnimationTriggerComponent(this, "Grapple", true);
+		ActionComponent recycleHookOnFinish = new TriggerComponent(TriggerComponent.Type.Finish, recycleHookTrigger);
+		ActionComponent showStringOnStart = new TriggerComponent(TriggerComponent.Type.Start, showStringTrigger);
+		ActionComponent grappleInvulnerability = new AddInvulnerabilityComponent(this, Strawberry.secondaryGrappleTime);
+		AnimationTriggerComponent grappleChannelAnimation = new AnimationTriggerComponent(this, "GrappleChannel", true);
+		AnimationTriggerComponent grappleAnimation = new AnimationTriggerComponent(this, "Grapple", true);
 		this.SecondaryAction = new Action(this, new ActionStage[]
 		{
-			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryReadyTime, aComponent18),
+			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryReadyTime, grappleChannelAnimation),
 			new ActionStage(ActionStage.Type.Execute, 1000f, new ActionComponent[]
 			{
 				secondaryMissileComponent,
-				aComponent16
+				showStringOnStart
 			}),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryGrappleTime, new ActionComponent[]
 			{
-				aComponent11,
-				aComponent17,
-				aComponent15,
-				aComponent19
+				grappleMove,
+				grappleInvulnerability,
+				recycleHookOnFinish,
+				grappleAnimation
 			}),
 			new ActionStage(ActionStage.Type.Cooldown, Strawberry.secondaryCooldown, null)
 		});
-		SearchChannelComponent aComponent20 = new SearchChannelComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1.5f, Strawberry.secondaryComboAttackLength), false, 1f, false, 0f);
-		ActionEffect aEffect = new DamageEffect(new DamageEffect.Push(20f, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false);
-		ActionEffect aEffect2 = new TriggerEffect(TriggerEffect.Type.Impact, new AdvanceStageTrigger(this, true, 1, null));
-		SearchExecuteComponent secondaryComboExecuteComponent = new SearchExecuteComponent(aComponent20, new ActionEffect[]
+		SearchChannelComponent secondaryComboChanneling = new SearchChannelComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1.5f, Strawberry.secondaryComboAttackLength), false, 1f, false, 0f);
+		ActionEffect kickPush = new DamageEffect(new DamageEffect.Push(20f, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false);
+		ActionEffect skipOnHit = new TriggerEffect(TriggerEffect.Type.Impact, new AdvanceStageTrigger(this, true, 1, null));
+		SearchExecuteComponent secondaryComboExecuteComponent = new SearchExecuteComponent(secondaryComboChanneling, new ActionEffect[]
 		{
-			aEffect,
-			aEffect2
+			kickPush,
+			skipOnHit
 		}, null, 1, true, SearchExecuteComponent.Type.Regular);
-		MoveComponent aComponent21 = new MoveComponent(this, Strawberry.secondaryComboAttackLength / Strawberry.secondaryComboAttackTime, Strawberry.secondaryComboAttackTime, 0f, true, true, false);
-		MoveComponent aComponent22 = new MoveComponent(this, -Strawberry.secondaryComboJumpLength / Strawberry.secondaryComboJumpTime, Strawberry.secondaryComboJumpTime, 0f, true, true, false);
-		JumpComponent aComponent23 = new JumpComponent(this, 3f);
-		ActionComponent aComponent24 = new AddInvulnerabilityComponent(this, Strawberry.secondaryComboJumpTime);
-		ITrigger aTrigger6 = new AdvanceStageTrigger(this, true, 1, new AdvanceStageTrigger.Predicate(delegate(Unit U)
+		MoveComponent kickMove = new MoveComponent(this, Strawberry.secondaryComboAttackLength / Strawberry.secondaryComboAttackTime, Strawberry.secondaryComboAttackTime, 0f, true, true, false);
+		MoveComponent jumpBackMove = new MoveComponent(this, -Strawberry.secondaryComboJumpLength / Strawberry.secondaryComboJumpTime, Strawberry.secondaryComboJumpTime, 0f, true, true, false);
+		JumpComponent jumpBack = new JumpComponent(this, 3f);
+		ActionComponent jumpBackInvulnerability = new AddInvulnerabilityComponent(this, Strawberry.secondaryComboJumpTime);
+		ITrigger skipIfMissTrigger = new AdvanceStageTrigger(this, true, 1, new AdvanceStageTrigger.Predicate(delegate(Unit U)
 		{
 			return !secondaryComboExecuteComponent.HitTargets();
 		}));
-		ActionComponent aComponent25 = new TriggerComponent(TriggerComponent.Type.Start, aTrigger6);
-		AnimationTriggerComponent aComponent26 = new AnimationTriggerComponent(this, "SecondaryComboChannel", true);
-		AnimationTriggerComponent aComponent27 = new AnimationTriggerComponent(this, "SecondaryComboAttack", true);
-		AnimationTriggerComponent aComponent28 = new AnimationTriggerComponent(this, "Walk", false);
-		AnimationTriggerComponent aComponent29 = new AnimationTriggerComponent(this, "Idle", false, Strawberry.secondaryComboAttackTime);
-		AnimationTriggerComponent aComponent30 = new AnimationTriggerComponent(this, "SecondaryComboJump", true);
-		AnimationTriggerComponent aComponent31 = new AnimationTriggerComponent(this, "SecondaryComboJump", false);
-		DelegateTrigger aTrigger7 = new DelegateTrigger(delegate()
+		ActionComponent skipIfMiss = new TriggerComponent(TriggerComponent.Type.Start, skipIfMissTrigger);
+		AnimationTriggerComponent secondaryComboChannelAnimation = new AnimationTriggerComponent(this, "SecondaryComboChannel", true);
+		AnimationTriggerComponent secondaryComboAttackAnimation = new AnimationTriggerComponent(this, "SecondaryComboAttack", true);
+		AnimationTriggerComponent walkAnimation = new AnimationTriggerComponent(this, "Walk", false);
+		AnimationTriggerComponent idleAnimation = new AnimationTriggerComponent(this, "Idle", false, Strawberry.secondaryComboAttackTime);
+		AnimationTriggerComponent jumpBackAnimation = new AnimationTriggerComponent(this, "SecondaryComboJump", true);
+		AnimationTriggerComponent jumpBackLegsAnimation = new AnimationTriggerComponent(this, "SecondaryComboJump", false);
+		DelegateTrigger switchToIdleTrigger = new DelegateTrigger(delegate()
 		{
 			this.animations.SwitchTo("Idle", true, true);
 			this.animations.SwitchTo("Idle", false, true);
 		});
-		ActionComponent aComponent32 = new TriggerComponent(TriggerComponent.Type.Finish, aTrigger7);
-		ActionComponent aComponent33 = new DisablePivotsComponent(this, Strawberry.secondaryComboJumpTime);
+		ActionComponent switchToIdleOnFinish = new TriggerComponent(TriggerComponent.Type.Finish, switchToIdleTrigger);
+		ActionComponent jumpBackDisablePivots = new DisablePivotsComponent(this, Strawberry.secondaryComboJumpTime);
 		this.SecondaryCombo = new Action(this, new ActionStage[]
 		{
 			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryComboChannelTime, new ActionComponent[]
 			{
-				aComponent20,
-				aComponent26
+				secondaryComboChanneling,
+				secondaryComboChannelAnimation
 			}),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryComboAttackTime, new ActionComponent[]
 			{
 				secondaryComboExecuteComponent,
-				aComponent21,
-				aComponent27,
-				aComponent28,
-				aComponent29
+				kickMove,
+				secondaryComboAttackAnimation,
+				walkAnimation,
+				idleAnimation
 			}),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryComboJumpTime, new ActionComponent[]
 			{
-				aComponent24,
-				aComponent22,
-				aComponent23,
-				aComponent30,
-				aComponent31,
-				aComponent33,
-				aComponent25,
-				aComponent32
+				jumpBackInvulnerability,
+				jumpBackMove,
+				jumpBack,
+				jumpBackAnimation,
+				jumpBackLegsAnimation,
+				jumpBackDisablePivots,
+				skipIfMiss,
+				switchToIdleOnFinish
 			})
 		});
-		SearchExecuteComponent aComponent34 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 0f, true, 3, true, SearchExecuteComponent.Type.Fixed);
-		SearchExecuteComponent aComponent35 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 20f, true, 3, true, SearchExecuteComponent.Type.Fixed);
-		SearchExecuteComponent aComponent36 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, -20f, true, 3, true, SearchExecuteComponent.Type.Fixed);
-		LaunchMissileComponent aComponent37 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform, false, 0f);
-		LaunchMissileComponent aComponent38 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform2, false, 20f);
-		LaunchMissileComponent aComponent39 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform3, false, -20f);
-		AnimationTriggerComponent aComponent40 = new AnimationTriggerComponent(this, "ChargedComboChannel", true);
+		SearchExecuteComponent chargedComboChanneling = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 0f, true, 3, true, SearchExecuteComponent.Type.Fixed);
+		SearchExecuteComponent chargedComboChanneling2 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, 20f, true, 3, true, SearchExecuteComponent.Type.Fixed);
+		SearchExecuteComponent chargedComboChanneling3 = new SearchExecuteComponent(this, new ObjectPool<Splat>("RectangularAttackSplat", 5), new RectangularSearchArea(1f, Strawberry.primaryChargedRange), null, null, 1f, -20f, true, 3, true, SearchExecuteComponent.Type.Fixed);
+		LaunchMissileComponent chargedComboLaunch = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform, false, 0f);
+		LaunchMissileComponent chargedComboLaunch2 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform2, false, 20f);
+		LaunchMissileComponent chargedComboLaunch3 = new LaunchMissileComponent(this, new ObjectPool<Missile>("CarrotMissile", 5), new MissileComponent[] { new EffectBasedMissileComponent(new DamageEffect(new DamageEffect.Push(Strawberry.carrotPushAmount, DamageEffect.PushType.ActionFacing), 1, DamageEffect.DamageVisualType.None, false)) }, Strawberry.primaryChargedMissileSpeed, Strawberry.primaryChargedRange, 0f, true, true, carrotTransform3, false, -20f);
+		AnimationTriggerComponent chargedComboChannelAnimation = new AnimationTriggerComponent(this, "ChargedComboChannel", true);
 		this.SecondaryChargedCombo = new Action(this, new ActionStage[]
 		{
 			new ActionStage(ActionStage.Type.Execute, Strawberry.secondaryChargedChannelTime, new ActionComponent[]
 			{
-				aComponent34,
-				aComponent35,
-				aComponent36,
-				aComponent40
+				chargedComboChanneling,
+				chargedComboChanneling2,
+				chargedComboChanneling3,
+				chargedComboChannelAnimation
 			}),
 			new ActionStage(ActionStage.Type.Execute, Strawberry.primaryLaunchMissileTime, new ActionComponent[]
 			{
-				aComponent37,
-				aComponent38,
-				aComponent39
+				chargedComboLaunch,
+				chargedComboLaunch2,
+				chargedComboLaunch3
 			})
 		});
 		this.usePrimaryCombo = true;
@@ -298,8 +298,8 @@ public class Strawberry : Unit, ILevelLayerOptions, IGiveAIInfo
 	protected override void ActivatePrimaryAction()
 	{
 		base.ActivatePrimaryAction();
-		Vector3 normalized = (this.CurrentInput.GetActionTarget() - new Vector3(base.transform.position.x, 0f, base.transform.position.z)).normalized;
-		this.PrimaryAction.Activate(normalized * Strawberry.primaryOffsetDist, normalized);
+		Vector3 dir = (this.CurrentInput.GetActionTarget() - new Vector3(base.transform.position.x, 0f, base.transform.position.z)).normalized;
+		this.PrimaryAction.Activate(dir * Strawberry.primaryOffsetDist, dir);
 	}
 
 	protected override void ActivatePrimaryCombo()
@@ -317,8 +317,8 @@ public class Strawberry : Unit, ILevelLayerOptions, IGiveAIInfo
 	protected override void ActivateSecondaryAction()
 	{
 		base.ActivateSecondaryAction();
-		Vector3 normalized = (this.CurrentInput.GetActionTarget() - new Vector3(base.transform.position.x, 0f, base.transform.position.z)).normalized;
-		this.SecondaryAction.Activate(normalized * Strawberry.primaryOffsetDist, normalized);
+		Vector3 dir = (this.CurrentInput.GetActionTarget() - new Vector3(base.transform.position.x, 0f, base.transform.position.z)).normalized;
+		this.SecondaryAction.Activate(dir * Strawberry.primaryOffsetDist, dir);
 	}
 
 	protected override void ActivateSecondaryCombo()
@@ -336,13 +336,13 @@ public class Strawberry : Unit, ILevelLayerOptions, IGiveAIInfo
 	public string[] GetOptions()
 	{
 		string[] names = Enum.GetNames(typeof(StrawberryAI.Type));
-		string[] array = new string[names.Length + 1];
-		array[0] = "Player";
+		string[] options = new string[names.Length + 1];
+		options[0] = "Player";
 		for (int i = 0; i < names.Length; i++)
 		{
-			array[i + 1] = names[i];
+			options[i + 1] = names[i];
 		}
-		return array;
+		return options;
 	}
 
 	public int GetCurrentOption()
