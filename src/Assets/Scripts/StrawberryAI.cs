@@ -101,7 +101,7 @@ public class StrawberryAI {
         Strategy artilleryAttack = ( basicAttack ^
             ( () => CommandLibrary.LeadingAttack( caster, Strawberry.primaryChannelTime ) ) ) +
             ( () => AIConditionLibrary.CanRangedAttack( caster, Strawberry.AIPrimaryChargedRange, 0f, ((Strawberry)caster).carrotMissileFromPrefab.GetWallRadius() ) );
-        Strategy rangerAttack2 = ( artilleryAttack ^
+        Strategy rangerAttack = ( artilleryAttack ^
             ( () => CommandLibrary.LeadingAttack( caster, Strawberry.primaryChannelTime, true ) ) ) +
             ( () => Main.player.PrimaryAction.GetTime( ActionStage.Type.Cooldown ) > 0.5f || AIConditionLibrary.MinDistance( caster, 4f ) );
 
@@ -161,10 +161,10 @@ public class StrawberryAI {
             () => 0.7f,
             () => caster.CanSecondaryCombo(),
             () => AIConditionLibrary.MaxDistance( caster, Strawberry.secondaryComboAttackLength ),
-            () => AIConditionLibrary.TargetWithinSweep( caster, 2f * (float)System.Math.PI / 6f )
+            () => AIConditionLibrary.TargetWithinSweep( caster, 2f * Mathf.PI / 6f )
         );
 
-        Strategy padThai = new Strategy(
+        Strategy primaryCombo = new Strategy(
             "PrimaryCombo",
             () => new Command( Command.Type.Primary, Vector3.zero ),
             () => 0.66f,
@@ -172,14 +172,14 @@ public class StrawberryAI {
             () => Pathing.CheckConditionOnPoint( caster.Get2DPosition() + caster.actionFacing * Strawberry.primaryComboDistance, ( PathingPoint P ) => !P.hole && P.distToHole > caster.GetCollisionAgent().GetColliderRadius() )
         );
 
-        Strategy bloq = new Strategy(
+        Strategy parry = new Strategy(
             "Parry",
             () => CommandLibrary.Parry( caster ),
             () => ScoreLibrary.ParryScore( caster, 0.8f ),
             () => AIConditionLibrary.CanParry( caster )
         );
 
-        Strategy advancedBloq = bloq ^ 
+        Strategy advancedParry = parry ^ 
             ( () => ScoreLibrary.AdvancedParryScore( caster, 0.8f ) );
 
         Strategy stayAtRangeMain = new Strategy(
@@ -211,13 +211,13 @@ public class StrawberryAI {
             case Type.Kicker:
                 return new Behavior( kickerAttack, stayAtRangeMain, fighterHold, alwaysCombo, wait );
             case Type.Escaper:
-                return new Behavior( fighterAttack, stayAtRangeMain, fighterHold, bloq, escapeSecondary, wait );
+                return new Behavior( fighterAttack, stayAtRangeMain, fighterHold, parry, escapeSecondary, wait );
             case Type.Artillery:
-                return new Behavior( rangerAttack2, stayAtRangeFurther, chargedAttack, alwaysChargedCombo, advancedEscapeSecondary, advancedBloq, wait );
+                return new Behavior( rangerAttack, stayAtRangeFurther, chargedAttack, alwaysChargedCombo, advancedEscapeSecondary, advancedParry, wait );
             case Type.Fighter:
-                return new Behavior( escaperAttack, stayAtRangeMain, alwaysCombo, advancedBloq, wait );
+                return new Behavior( escaperAttack, stayAtRangeMain, alwaysCombo, advancedParry, wait );
             case Type.Ranger:
-                return new Behavior( rangerAttack2, stayAtRangeFurther, alwaysCombo, advancedBloq, advancedEscapeSecondary, padThai, wait );
+                return new Behavior( rangerAttack, stayAtRangeFurther, alwaysCombo, advancedParry, advancedEscapeSecondary, primaryCombo, wait );
             default:
                 return new Behavior( sniperAttack, stayAtRangeMain, kickerHold, wait );
         }
