@@ -220,7 +220,7 @@ public class AppleAI {
         },() => {
             return(SecondaryComboCondition(caster));
         },() => {
-            return(AIConditionLibrary.TargetWithinSweep(caster,0.1745329251f));
+            return(AIConditionLibrary.TargetWithinSweep(caster,10f * Mathf.Deg2Rad));
         });
 
         Strategy moveToPlayer = new Strategy("MoveToPlayer", caster, (AIStatus status) => {

@@ -132,7 +132,7 @@ public class PeachAI {
         },() => {
             return(PlayerInChargedRange(caster));
         },() => {
-            return(AIConditionLibrary.TargetWithinSweep(caster,0.1745329251f));
+            return(AIConditionLibrary.TargetWithinSweep(caster,10f * Mathf.Deg2Rad));
         },() => {
             return(AIConditionLibrary.HoldingIsCharging(caster));
         });
@@ -170,7 +170,7 @@ public class PeachAI {
         }, () => {
             return(AIConditionLibrary.MaxDistance(caster, Peach.AIPrimaryChargedRange));
         }, () => {
-            return(AIConditionLibrary.TargetWithinSweep(caster, 0.21816616f));
+            return(AIConditionLibrary.TargetWithinSweep(caster, 12.5f * Mathf.Deg2Rad));
         });
 
         Strategy secondaryCharged = new Strategy("SecondaryCharged", () => {
@@ -182,7 +182,7 @@ public class PeachAI {
         }, () => {
             return(AIConditionLibrary.MaxDistance(caster, Peach.AIPrimaryRange));
         }, () => {
-            return(AIConditionLibrary.TargetWithinSweep(caster, 1.5707964f));
+            return(AIConditionLibrary.TargetWithinSweep(caster, Mathf.PI / 2f));
         });
 
         Strategy flip = new Strategy("Flip", () => {
