@@ -65,7 +65,7 @@ public class PearAI {
     }
     static float AggressiveSecondaryComboScore( Unit caster, float weight ) {
         Vector3 targetPos = Main.player.Get2DPosition();
-        Vector3 casterPos = casterPos = caster.transform.position;
+        Vector3 casterPos = caster.transform.position;
         if ( Vector3.Distance( casterPos, targetPos ) <= Pear.secondaryComboOffsetDist + Pear.secondaryComboRadius
             && Vector3.Distance( casterPos, targetPos ) > 5.0f
             && Pathing.IsPathable( casterPos + ( ( targetPos - caster.Get2DPosition() ).normalized * Pear.secondaryComboJumpDistance ), caster.GetCollisionAgent().GetColliderRadius() ) )
@@ -74,7 +74,7 @@ public class PearAI {
     }
     static float FollowupSecondaryComboScore( Unit caster, float weight ) {
         Vector3 targetPos = Main.player.Get2DPosition();
-        Vector3 casterPos = casterPos = caster.transform.position;
+        Vector3 casterPos = caster.transform.position;
         if ( ( caster.PrimaryAction.ReadyOrChannel() || caster.PrimaryAction.CheckStageType( ActionStage.Type.Execute ) ) && Pathing.IsPathable( casterPos + ( ( targetPos - caster.Get2DPosition() ).normalized * Pear.secondaryComboJumpDistance ), caster.GetCollisionAgent().GetColliderRadius() ) && Main.player.Stunned() )
             return weight;
         return -1f;
@@ -93,10 +93,9 @@ public class PearAI {
     }
     static bool SecondaryIsAvailableAndSafe( Unit caster, Vector3 forwardTarget ) {
         if ( caster.SecondaryAction.ReadyOrChannel() ) {
-            Vector3 casterPosition = casterPosition = caster.Get2DPosition();
+            Vector3 casterPosition = caster.Get2DPosition();
             Vector3 targetPosition = casterPosition + ( ( casterPosition - forwardTarget ).normalized * Pear.secondaryMoveDistance );
-            Vector3 targetPos = targetPosition;
-            return Pathing.DirectPathHasNoHoles( casterPosition, targetPos, caster.GetCollisionAgent().GetColliderRadius() );
+            return Pathing.DirectPathHasNoHoles( casterPosition, targetPosition, caster.GetCollisionAgent().GetColliderRadius() );
         }
         return false;
     }
