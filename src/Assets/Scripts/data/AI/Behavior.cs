@@ -19,10 +19,8 @@ public class Behavior : InputSource {
 
         Strategy currentStrategy = null;
         float highestScore = -1f;
-        string debug = "";
         for(int i = 0; i < strategies.Length; i++) {
             float score = currentScores[i];
-            debug += score.ToString("F2") + " ";
             if(score > highestScore) {
                 highestScore = score;
                 currentStrategy = strategies[i];
@@ -34,7 +32,6 @@ public class Behavior : InputSource {
     }
 
     private void TryThink() {
-        DateTime time = DateTime.UtcNow;
         if(lastFrameIndex != Main.instance.frameIndex) {
             Think();
         }
