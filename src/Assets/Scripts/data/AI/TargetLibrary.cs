@@ -8,8 +8,8 @@ public class TargetLibrary {
     }
 
     public static Vector3 TargetSecondaryForBackstab(Unit caster, float sideRange = 2f) {
-        Vector3 matched = Main.player.Get2DPosition() - caster.transform.position;
-        return Main.player.Get2DPosition() + Vector3.Cross(matched, Vector3.up).normalized * (UnityEngine.Random.value < 0.5f ? 1 : -1) * sideRange;
+        Vector3 toPlayer = Main.player.Get2DPosition() - caster.transform.position;
+        return Main.player.Get2DPosition() + Vector3.Cross(toPlayer, Vector3.up).normalized * (UnityEngine.Random.value < 0.5f ? 1 : -1) * sideRange;
     }
 
     public static Vector3 PlayerPos() {
@@ -97,7 +97,7 @@ public class TargetLibrary {
 
     public static Vector3 TryDirections(Unit caster, Vector3 startPos, int numDirectionsEachSide, float distance, out bool foundResult, Vector3 referenceVector = default(Vector3)) {
         Vector3 dirLeft = (startPos - caster.Get2DPosition()).normalized;
-        Vector3 dirRight = dirLeft = (startPos - caster.Get2DPosition()).normalized;
+        Vector3 dirRight = dirLeft;
         float rotationAngle = 180f / (numDirectionsEachSide - 1);
 
         bool checkReference = referenceVector.sqrMagnitude >= 0.1f;
