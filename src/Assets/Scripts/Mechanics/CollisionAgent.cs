@@ -44,7 +44,7 @@ public class CollisionAgent {
 		}
 		int count = Physics.OverlapSphereNonAlloc(transform.position + Vector3.up*0.5f, GetColliderRadius(), col);
 		for (int i = 0; i < count; i++) {
-			CollisionAgent agent = (col[i] as Collider)?.GetComponent<IHaveCollisionAgent>()?.GetCollisionAgent();
+			CollisionAgent agent = col[i]?.GetComponent<IHaveCollisionAgent>()?.GetCollisionAgent();
 			if (agent != null && agent != this) {
 				currentOverlap.Push(agent);
 			}
@@ -105,13 +105,13 @@ public class CollisionAgent {
 		}
 		while (wallOverlap.Count > 0) {
 			//Pops top wall.
-			BoxCollider boidAgent = wallOverlap.Pop();
-			float halfSize = boidAgent.size.x / 2;
-			Vector3 offset = transform.position - boidAgent.transform.position;
+			BoxCollider wall = wallOverlap.Pop();
+			float halfSize = wall.size.x / 2;
+			Vector3 offset = transform.position - wall.transform.position;
 			Vector3 offsetDir = offset.normalized;
 			if (Mathf.Abs(offset.x) > halfSize && Mathf.Abs(offset.z) > halfSize) {
 				//We're past one of the diagonals.
-				Vector3 closestCorner = GetClosestBoxCorner(boidAgent.transform.position, halfSize);
+				Vector3 closestCorner = GetClosestBoxCorner(wall.transform.position, halfSize);
 				Vector3 nextPush = (transform.position - closestCorner).normalized * (GetColliderRadius() - Vector3.Distance(transform.position, closestCorner));
 				//Changes the direction of follow based on the direction away from the corner and amount of overlap.
 				spacingLimit = Mathf.Max(nextPush.magnitude, spacingLimit);
