@@ -1224,7 +1224,7 @@ public abstract class Unit : LevelLayerObject, IParryable, IHaveCollisionAgent, 
     {
         if (LoadedForPlay && AITracker.instance != null)
         {
-            AITracker.instance.SetTarget((IGiveAIInfo)this);
+            AITracker.instance.SetTarget(this);
         }
     }
 
