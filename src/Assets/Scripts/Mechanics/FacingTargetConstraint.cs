@@ -21,7 +21,7 @@ public class FacingTargetConstraint : MonoBehaviour
         for (int i = 0; i < transforms.Length; i++) {
             transforms[i].LookAt(targets[i]);
             transforms[i].localScale = new Vector3(thicknessFactor, thicknessFactor, 
-                                                    1f*Vector3.Distance(
+                                                    Vector3.Distance(
                                                         transforms[i].position, targets[i].position)
                                                     * lengthFactor);
         }

@@ -58,6 +58,6 @@ public class UnitAnimations : MonoBehaviour
     //Switches to an animation (non-trigger animations)
     public void SwitchTo(string name, bool arms = true, bool instant = false) {
         Animator animator = arms ? armsAnimator : legsAnimator;
-        animator.CrossFadeInFixedTime(name, instant == true ? 0 : 0.1f);
+        animator.CrossFadeInFixedTime(name, instant ? 0 : 0.1f);
     }
 }
