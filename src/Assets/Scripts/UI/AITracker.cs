@@ -30,7 +30,7 @@ public class AITracker : MonoBehaviour
         }
     }
     public void SetTarget(IGiveAIInfo unit) {
-        if (unit.GetAI() is EasedInputSource d && d.GetBaseInput() is Behavior behavior) {
+        if (unit.GetAI() is EasedInputSource eased && eased.GetBaseInput() is Behavior behavior) {
             if (behavior != null) {
                 currentBehavior = behavior;
                 Strategy[] strategies = currentBehavior.GetStrategies();
