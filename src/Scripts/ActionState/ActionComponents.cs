@@ -20,15 +20,15 @@ public class EatMissileComponent : ActionComponent {
     }
     public override void Update(float timeDelta, float currentTime, float maxTime) {
         base.Update(timeDelta, currentTime, maxTime);
-        Missile U = missileSource.GetLastMissile();
-        if (U != null) {
-            U.ExtendLifetime(timeDelta);
+        Missile missile = missileSource.GetLastMissile();
+        if (missile != null) {
+            missile.ExtendLifetime(timeDelta);
             speed += acceleration * timeDelta;
-            Vector3 targetRelative = U.Get2DPosition() - caster.Get2DPosition();
+            Vector3 targetRelative = missile.Get2DPosition() - caster.Get2DPosition();
             caster.GetCollisionAgent().AddVelocity(targetRelative.normalized * (acceleration + 40) * timeDelta);
-            U.transform.position += -targetRelative.normalized * Mathf.Min(speed * timeDelta, targetRelative.magnitude);
-            if(Vector3.Distance(U.Get2DPosition(), caster.Get2DPosition()) < 0.1f) {
-                U.Recycle();
+            missile.transform.position += -targetRelative.normalized * Mathf.Min(speed * timeDelta, targetRelative.magnitude);
+            if(Vector3.Distance(missile.Get2DPosition(), caster.Get2DPosition()) < 0.1f) {
+                missile.Recycle();
                 if(effects != null) {
                     foreach (var effect in effects) {
                         effect.OnImpact(caster, caster, caster.transform.position, caster.transform.position);
@@ -188,11 +188,11 @@ public class LaunchMissileComponent : ActionComponent {
 
     private void LaunchMissile() {
         missileLaunched = true;
-        Missile U = missilePool.Give();
+        Missile missile = missilePool.Give();
         //Set the missiles position and pass its stuff
-        U.SetProperties(caster, this, components, speed, distance, CastingAction, stopOnUnits, stopOnWalls);
-        U.Launch(caster.transform.position + offset, direction, launchTransform != null, launchTransform != null ? launchTransform.position : Vector3.zero, launchTransform != null ? launchTransform.rotation : Quaternion.identity);
-        lastMissile = U;
+        missile.SetProperties(caster, this, components, speed, distance, CastingAction, stopOnUnits, stopOnWalls);
+        missile.Launch(caster.transform.position + offset, direction, launchTransform != null, launchTransform != null ? launchTransform.position : Vector3.zero, launchTransform != null ? launchTransform.rotation : Quaternion.identity);
+        lastMissile = missile;
     }
 
     public override void OnFinish() {
