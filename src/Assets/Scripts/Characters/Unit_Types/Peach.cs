@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /**
-* The pear unit class
+* The peach unit class
 */
 public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
 {
@@ -173,14 +173,14 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
 
         MissileComponent missile = new EffectBasedMissileComponent(
             new DamageEffect(new DamageEffect.Push(10, DamageEffect.PushType.ActionFacing)));
-        LaunchMissileComponent secondaryCombo = new LaunchMissileComponent(this,
+        LaunchMissileComponent asparagusLaunch = new LaunchMissileComponent(this,
             new ObjectPool<Missile>("AsparagusMissile", 5), new MissileComponent[] { missile }, speed : 25,
             distance : secondaryComboLength, launchTransform : asparagusMissileTransform);
 
         SecondaryCombo = new Action(this, new ActionStage[] {
             new ActionStage(ActionStage.Type.Execute, secondaryComboChannelTime, 
                 secondaryComboChanneling, channelAnimation),
-            new ActionStage(ActionStage.Type.Execute, secondaryComboAttackTime, secondaryCombo),
+            new ActionStage(ActionStage.Type.Execute, secondaryComboAttackTime, asparagusLaunch),
         });
 
         //Setup the Peach's secondary action
@@ -281,15 +281,14 @@ public class Peach : Unit, ILevelLayerOptions, IGiveAIInfo
 
     public string[] GetOptions()
     {
-        int mod = 1;
         string[] aiNames = System.Enum.GetNames(typeof(PeachAI.Type));
-        string[] ret = new string[aiNames.Length + mod];
-        ret[0] = "Player";
+        string[] options = new string[aiNames.Length + 1];
+        options[0] = "Player";
         for (int i = 0; i < aiNames.Length; i++)
         {
-            ret[i + mod] = aiNames[i];
+            options[i + 1] = aiNames[i];
         }
-        return ret;
+        return options;
     }
 
     public int GetCurrentOption()

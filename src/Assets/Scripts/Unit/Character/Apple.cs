@@ -208,14 +208,14 @@ public class Apple : Unit, ILevelLayerOptions, IGiveAIInfo
     public string[] GetOptions()
     {
         string[] aiTypes = System.Enum.GetNames(typeof(AppleAI.Type));
-        string[] ret_val = new string[aiTypes.Length + 1];
-        ret_val[0] = "Player";
+        string[] options = new string[aiTypes.Length + 1];
+        options[0] = "Player";
         for (int i = 0; i < aiTypes.Length; i++)
         {
-            ret_val[i + 1] = aiTypes[i];
+            options[i + 1] = aiTypes[i];
         }
 
-        return ret_val;
+        return options;
     }
 
     public int GetCurrentOption()
