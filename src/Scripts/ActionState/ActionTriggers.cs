@@ -1,48 +1,48 @@
 using UnityEngine;
 
 public class AdvanceStageTrigger : ITrigger {
-    public delegate bool Predicate(Unit U);
+    public delegate bool Predicate(Unit unit);
 
-    private Unit U; //Unit with current action
+    private Unit unit; //Unit with current action
     private bool triggerOnFinish;
     private int numStages;
-    private Predicate P;
+    private Predicate predicate;
 
-    public AdvanceStageTrigger(Unit U, bool triggerOnFinish, int numStages = 1, Predicate P = null) {
-        this.U = U;
+    public AdvanceStageTrigger(Unit unit, bool triggerOnFinish, int numStages = 1, Predicate predicate = null) {
+        this.unit = unit;
         this.triggerOnFinish = triggerOnFinish;
         this.numStages = numStages;
-        this.P = P;
+        this.predicate = predicate;
     }
 
     public void Trigger() {
         //Only procc the trigger if the predicate is null or if its evaluation returns true
-        if(P != null && !P(U)) {
+        if(predicate != null && !predicate(unit)) {
             return;
         }
-        if (U.CurrentAction == null) {
+        if (unit.CurrentAction == null) {
             return;
         }
         if (numStages > 0) {
-            U.CurrentAction.currentStage.result = ActionStage.Result.Interrupted;
+            unit.CurrentAction.currentStage.result = ActionStage.Result.Interrupted;
         }
         for (int i = 0; i < numStages; i++) {
-            U.CurrentAction.AdvanceStage(triggerOnFinish);
+            unit.CurrentAction.AdvanceStage(triggerOnFinish);
         }
     }
 }
 
 public class DelegateTrigger : ITrigger {
     public delegate void TriggerDelegate();
-    private TriggerDelegate D;
-    public static implicit operator DelegateTrigger(TriggerDelegate D) {
-        return new DelegateTrigger(D);
+    private TriggerDelegate triggerDelegate;
+    public static implicit operator DelegateTrigger(TriggerDelegate triggerDelegate) {
+        return new DelegateTrigger(triggerDelegate);
     }
-    public DelegateTrigger(TriggerDelegate D) {
-        this.D = D;
+    public DelegateTrigger(TriggerDelegate triggerDelegate) {
+        this.triggerDelegate = triggerDelegate;
     }
 
     public void Trigger() {
-        D();
+        triggerDelegate();
     }
 }

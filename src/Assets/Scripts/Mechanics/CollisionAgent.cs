@@ -5,7 +5,7 @@ using UnityEngine;
 public class CollisionAgent {
 	public delegate void OnMoveDelegate();
 	public delegate float GetSpeedDelegate();
-	private SphereCollider C;
+	private SphereCollider sphereCollider;
 	public Transform transform {get; private set;}
 
 	OnMoveDelegate OnMove;
@@ -25,16 +25,16 @@ public class CollisionAgent {
 
 	public bool disabled = false;
 
-    public CollisionAgent(SphereCollider C, Transform parent, float mass, GetSpeedDelegate speedDelegate, OnMoveDelegate OnMove)
+    public CollisionAgent(SphereCollider sphereCollider, Transform parent, float mass, GetSpeedDelegate speedDelegate, OnMoveDelegate OnMove)
     {
-        this.C = C;
+        this.sphereCollider = sphereCollider;
         this.mass = mass;
         transform = parent;
         GetExpectedSpeed = speedDelegate;
         this.OnMove = OnMove;
     }
 	public float GetColliderRadius() {
-		return C.radius*transform.localScale.x;
+		return sphereCollider.radius*transform.localScale.x;
 	}
 	//Retrieves all colliders inside the boid's collider and puts all the ones that are CollisionAgents (that isn't equal to this) 
 	//onto the currentOverlap stack.
