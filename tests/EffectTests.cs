@@ -1,4 +1,4 @@
-// Effects, damage, parry, interrupts and death (issue 4), played through the units' own actions.
+// Effects, damage, parry, interrupts and death, played through the units' own actions.
 using System;
 using System.Linq;
 using System.Reflection;

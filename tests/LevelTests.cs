@@ -1,4 +1,4 @@
-// Level (issue 6): level files, wall tiling, pathing around walls and holes, collisions and falling.
+// Level: level files, wall tiling, pathing around walls and holes, collisions and falling.
 using System.Linq;
 using System.Reflection;
 using UnityEngine;

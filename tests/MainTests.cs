@@ -1,4 +1,4 @@
-// Main and the player's side (issue 7): walking and firing, the HUD, the camera, the transfer, the AI tracker, the death screen.
+// Main and the player's side: walking and firing, the HUD, the camera, the transfer, the AI tracker, the death screen.
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
