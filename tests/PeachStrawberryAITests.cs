@@ -5,7 +5,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-public class AITests2 : IDisposable
+public class PeachStrawberryAITests : IDisposable
 {
     public void Dispose()
     {
