@@ -25,10 +25,10 @@ public class FacingPivot : MonoBehaviour {
         var angleEps = maxSpeed * 20 * Time.deltaTime;
 
         //Apply acceleration until we reach MaxSpeed
-        float currentAngle = Vector3.SignedAngle(transform.forward, targetDirection, Vector3.up);
-        if (Mathf.Abs(currentAngle) >= angleCutoff) {
-            var speeding = Mathf.Sign(currentAngle) == Mathf.Sign(currentSpeed);
-            var deltaSpeed = acceleration * Time.deltaTime * Mathf.Sign(currentAngle) * (speeding ? 1f : 4);
+        float angleToTarget = Vector3.SignedAngle(transform.forward, targetDirection, Vector3.up);
+        if (Mathf.Abs(angleToTarget) >= angleCutoff) {
+            var speeding = Mathf.Sign(angleToTarget) == Mathf.Sign(currentSpeed);
+            var deltaSpeed = acceleration * Time.deltaTime * Mathf.Sign(angleToTarget) * (speeding ? 1f : 4);
             if (currentSpeed == 0) {
                 currentSpeed += deltaSpeed;
                 currentSpeed = Mathf.Sign(currentSpeed) * Mathf.Min(Mathf.Abs(currentSpeed), maxSpeed);
@@ -39,11 +39,11 @@ public class FacingPivot : MonoBehaviour {
         }
 
         //Apply locked in angles
-        if (Mathf.Abs(currentSpeed) < angleEps && Mathf.Abs(currentAngle) < softAngleCutoff)
+        if (Mathf.Abs(currentSpeed) < angleEps && Mathf.Abs(angleToTarget) < softAngleCutoff)
         {
             this.currentAngle = (Vector3.SignedAngle(Vector3.forward, targetDirection, Vector3.up) + 360) % 360;
-            if (Mathf.Abs(currentSpeed) >= staticAcceleration || Mathf.Abs(currentAngle) > angleCutoff) {
-                 this.currentAngle -= Mathf.Sign(currentAngle) * Mathf.Max(0, Mathf.Abs(currentAngle) - (maxSpeed / 10) * Time.deltaTime);
+            if (Mathf.Abs(currentSpeed) >= staticAcceleration || Mathf.Abs(angleToTarget) > angleCutoff) {
+                 this.currentAngle -= Mathf.Sign(angleToTarget) * Mathf.Max(0, Mathf.Abs(angleToTarget) - (maxSpeed / 10) * Time.deltaTime);
             }
         }
         else {
