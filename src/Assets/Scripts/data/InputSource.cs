@@ -31,9 +31,9 @@ public class EasedInputSource : InputSource {
         DateTime time = DateTime.UtcNow;
         float deltaTime = (float)(time - lastTime).TotalSeconds;
         lastTime = time;
-        Vector3 entirety = baseInput.GetControlAxes() - lastAxes;
+        Vector3 difference = baseInput.GetControlAxes() - lastAxes;
 
-        lastAxes += entirety.normalized * Mathf.Min(entirety.magnitude, acceleration * deltaTime);
+        lastAxes += difference.normalized * Mathf.Min(difference.magnitude, acceleration * deltaTime);
 
         return lastAxes;
     }
