@@ -65,17 +65,17 @@ public class Pear : Unit, ILevelLayerOptions {
 			new ActionStage(ActionStage.Type.Execute, 1000, missileEat, new DisableFallingComponent(this)) });
 
 		// primary charged attack
-		AnimationTriggerComponent frontSweepChanelAnim = new AnimationTriggerComponent(this, "Sweep", true);
-		AnimationTriggerComponent backSweepChanelAnim = new AnimationTriggerComponent(this, "ReverseSweep", true);
+		AnimationTriggerComponent frontSweepChannelAnim = new AnimationTriggerComponent(this, "Sweep", true);
+		AnimationTriggerComponent backSweepChannelAnim = new AnimationTriggerComponent(this, "ReverseSweep", true);
 		SearchExecuteComponent searchSweep = new SearchExecuteComponent(this, new ObjectPool<Splat>("PearSweepSplat", 5), new SectorSearchArea(sweepRadius, Mathf.PI), null, null, 1f, 0f, true, 0, false, SearchExecuteComponent.Type.Fixed);
 		SearchExecuteComponent searchSweepAttack = new SearchExecuteComponent(searchSweep, new ActionEffect[] { new DamageEffect(20f, 1, DamageEffect.DamageVisualType.None) }, null, 1, true);
 		PrimaryChargedAction = new Action(this, new ActionStage[] {
-			new ActionStage(ActionStage.Type.Execute, sweepReadyTime, searchSweep, frontSweepChanelAnim),
+			new ActionStage(ActionStage.Type.Execute, sweepReadyTime, searchSweep, frontSweepChannelAnim),
 			new ActionStage(ActionStage.Type.Execute, sweepAttackTime, searchSweepAttack) });
 
 		// secondary charged attack (secondary combo reverse)
 		SecondaryChargedCombo = new Action(this, new ActionStage[] {
-			new ActionStage(ActionStage.Type.Execute, sweepReadyTime, searchSweep, backSweepChanelAnim),
+			new ActionStage(ActionStage.Type.Execute, sweepReadyTime, searchSweep, backSweepChannelAnim),
 			new ActionStage(ActionStage.Type.Execute, sweepAttackTime, searchSweepAttack) });
 
 		// secondary combo action
